@@ -330,8 +330,8 @@ public sealed class KeeperTasksManager : MonoBehaviour
 
             // A collider is added only if none exists in the children, so interaction can hit the
             // kettle.
-            Collider col = sceneKettle.GetComponentInChildren<Collider>();
-            if (col == null)
+            Collider kettleCol = sceneKettle.GetComponentInChildren<Collider>();
+            if (kettleCol == null)
             {
                 BoxCollider box = sceneKettle.AddComponent<BoxCollider>();
                 box.size = new Vector3(0.35f, 0.3f, 0.35f);

@@ -1,0 +1,63 @@
+// Stand-in for the Unity engine: UnityEngine.Rendering (RenderPipelineManager, ScriptableRenderContext, rendering enums). Written from how the game's scripts call it.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering
+{
+    public struct ScriptableRenderContext
+    {
+    }
+
+    public static class RenderPipelineManager
+    {
+        public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
+
+        /// <summary>The engine loop calls this once a frame: the event fires for each enabled camera on an active object.</summary>
+        internal static void InvokeBeginCameraRendering()
+        {
+            if (beginCameraRendering == null) return;
+            List<Camera> cameras = new List<Camera>();
+            foreach (Camera cam in EngineHost.All<Camera>())
+            {
+                if (cam.enabled && cam.gameObject.activeInHierarchy) cameras.Add(cam);
+            }
+            foreach (Camera cam in cameras)
+            {
+                if (cam != null) beginCameraRendering?.Invoke(new ScriptableRenderContext(), cam);
+            }
+        }
+    }
+
+    public enum ShadowCastingMode
+    {
+        Off = 0,
+        On = 1,
+        TwoSided = 2,
+        ShadowsOnly = 3
+    }
+
+    public enum AmbientMode
+    {
+        Skybox = 0,
+        Trilight = 1,
+        Flat = 3,
+        Custom = 4
+    }
+
+    public enum BlendMode
+    {
+        Zero = 0,
+        One = 1,
+        SrcAlpha = 5,
+        OneMinusSrcAlpha = 10
+    }
+
+    public enum RenderQueue
+    {
+        Background = 1000,
+        Geometry = 2000,
+        AlphaTest = 2450,
+        Transparent = 3000,
+        Overlay = 4000
+    }
+}

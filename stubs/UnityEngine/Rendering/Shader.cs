@@ -1,0 +1,64 @@
+// Stand-in for the Unity engine: Shader (Find, property ids, global shader values). Written from how the game's scripts call it.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Shader : Object
+    {
+        // Ids stay stable for the whole run: scripts keep them in static readonly fields.
+        private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+        private static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
+        private static readonly Dictionary<int, float> globalFloats = new Dictionary<int, float>();
+        private static readonly Dictionary<int, Vector4> globalVectors = new Dictionary<int, Vector4>();
+
+        private Shader(string shaderName)
+        {
+            name = shaderName;
+        }
+
+        public int renderQueue => 2000;
+
+        /// <summary>Any name gives a shader; the same name gives the same one.</summary>
+        public static Shader Find(string name)
+        {
+            if (!found.TryGetValue(name, out Shader shader) || shader == null)
+            {
+                shader = new Shader(name);
+                found[name] = shader;
+            }
+            return shader;
+        }
+
+        public static int PropertyToID(string name)
+        {
+            if (!ids.TryGetValue(name, out int id))
+            {
+                id = ids.Count + 1;
+                ids[name] = id;
+            }
+            return id;
+        }
+
+        public static void SetGlobalFloat(int nameID, float value) => globalFloats[nameID] = value;
+        public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
+        public static float GetGlobalFloat(int nameID) => globalFloats.TryGetValue(nameID, out float v) ? v : 0f;
+        public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
+
+        public static void SetGlobalVector(int nameID, Vector4 value) => globalVectors[nameID] = value;
+        public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
+        public static Vector4 GetGlobalVector(int nameID) => globalVectors.TryGetValue(nameID, out Vector4 v) ? v : Vector4.zero;
+        public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
+
+        public static void SetGlobalColor(int nameID, Color value) => SetGlobalVector(nameID, Material.ToVector(value));
+        public static void SetGlobalColor(string name, Color value) => SetGlobalColor(PropertyToID(name), value);
+        public static Color GetGlobalColor(int nameID) => Material.ToColor(GetGlobalVector(nameID));
+        public static Color GetGlobalColor(string name) => GetGlobalColor(PropertyToID(name));
+
+        internal static void ResetState()
+        {
+            globalFloats.Clear();
+            globalVectors.Clear();
+            found.Clear();
+        }
+    }
+}

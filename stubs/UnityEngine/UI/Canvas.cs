@@ -1,0 +1,66 @@
+// Stand-in for the Unity engine: Canvas, RenderMode, CanvasScaler and GraphicRaycaster. Written from how the game's scripts call it.
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0,
+        ScreenSpaceCamera = 1,
+        WorldSpace = 2
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
+        public int sortingOrder;
+        public bool overrideSorting;
+        public Camera worldCamera;
+
+        // A canvas with no canvas above it is a root canvas.
+        public bool isRootCanvas
+        {
+            get
+            {
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                {
+                    if (t.GetComponent<Canvas>() != null)
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(Canvas))]
+    public class CanvasScaler : MonoBehaviour
+    {
+        public enum ScaleMode
+        {
+            ConstantPixelSize,
+            ScaleWithScreenSize,
+            ConstantPhysicalSize
+        }
+
+        public enum ScreenMatchMode
+        {
+            MatchWidthOrHeight = 0,
+            Expand = 1,
+            Shrink = 2
+        }
+
+        public ScaleMode uiScaleMode = ScaleMode.ConstantPixelSize;
+        public Vector2 referenceResolution = new Vector2(800f, 600f);
+        public ScreenMatchMode screenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
+        public float matchWidthOrHeight;
+    }
+
+    [RequireComponent(typeof(Canvas))]
+    public class GraphicRaycaster : MonoBehaviour
+    {
+    }
+}

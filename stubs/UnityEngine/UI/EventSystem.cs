@@ -1,0 +1,52 @@
+// Stand-in for the Unity engine: EventSystem and the Input System UI input module. Written from how the game's scripts call it.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : MonoBehaviour
+    {
+        // Enabled event systems, the most recently enabled first.
+        private static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
+
+        private GameObject selected;
+
+        public static EventSystem current
+        {
+            get { return enabledSystems.Count > 0 ? enabledSystems[0] : null; }
+        }
+
+        public GameObject currentSelectedGameObject
+        {
+            get { return selected; }
+        }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            this.selected = selected;
+        }
+
+        private void OnEnable()
+        {
+            enabledSystems.Remove(this);
+            enabledSystems.Insert(0, this);
+        }
+
+        private void OnDisable()
+        {
+            enabledSystems.Remove(this);
+        }
+
+        internal static void ResetState()
+        {
+            enabledSystems.Clear();
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.UI
+{
+    // Routes Input System devices to the UI in Unity; play clicks buttons directly, so it only exists.
+    public class InputSystemUIInputModule : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,68 @@
+// Stand-in for the Unity engine: Font, Text and the text enums. Written from how the game's scripts call it.
+namespace UnityEngine
+{
+    public enum TextAnchor
+    {
+        UpperLeft,
+        UpperCenter,
+        UpperRight,
+        MiddleLeft,
+        MiddleCenter,
+        MiddleRight,
+        LowerLeft,
+        LowerCenter,
+        LowerRight
+    }
+
+    public enum FontStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+        BoldAndItalic
+    }
+
+    public enum HorizontalWrapMode
+    {
+        Wrap,
+        Overflow
+    }
+
+    public enum VerticalWrapMode
+    {
+        Truncate,
+        Overflow
+    }
+
+    // A font is only its name here: nothing is drawn.
+    public class Font : Object
+    {
+        public Font()
+        {
+        }
+
+        public Font(string name)
+        {
+            this.name = name;
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Text : MaskableGraphic
+    {
+        public string text = string.Empty;
+        public Font font;
+        public int fontSize = 14;
+        public FontStyle fontStyle = FontStyle.Normal;
+        public TextAnchor alignment = TextAnchor.UpperLeft;
+        public HorizontalWrapMode horizontalOverflow = HorizontalWrapMode.Wrap;
+        public VerticalWrapMode verticalOverflow = VerticalWrapMode.Truncate;
+        public float lineSpacing = 1f;
+        public bool supportRichText = true;
+        public bool resizeTextForBestFit;
+        public int resizeTextMinSize = 10;
+        public int resizeTextMaxSize = 40;
+    }
+}
