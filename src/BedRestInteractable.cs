@@ -2,22 +2,15 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
-/// Кровать смотрителя: E — прилечь, E ещё раз — встать. Пока смотритель лежит, его ввод
-/// заблокирован, а записка с делами скрыта (KeeperTasksManager читает IsResting).
+/// The keeper's bed: E lies down, E again gets up. While the keeper rests his input is locked and
+/// the task note is hidden (KeeperTasksManager reads IsResting).
 /// </summary>
 [DisallowMultipleComponent]
 [RequireComponent(typeof(Interactable))]
 public sealed class BedRestInteractable : MonoBehaviour
 {
-    [InspectorName("Точка взгляда лёжа (необяз.)")]
-    [Tooltip("Куда ставится камера, пока смотритель лежит. Пусто — камера остаётся на месте.")]
-    public Transform restViewPoint;
-
     private Interactable interactable;
     private KeeperController restingKeeper;
-    private Transform cameraTransform;
-    private Vector3 cameraLocalPosition;
-    private Quaternion cameraLocalRotation;
 
     public bool IsResting { get; private set; }
 
@@ -74,33 +67,16 @@ public sealed class BedRestInteractable : MonoBehaviour
         restingKeeper = keeper;
         restingKeeper.SetInputLocked(true);
         IsResting = true;
-
-        cameraTransform = actor.viewCamera != null ? actor.viewCamera.transform : null;
-        if (restViewPoint != null && cameraTransform != null)
-        {
-            // Local values are kept, because the camera is a child of the keeper and returns to
-            // its place under him.
-            cameraLocalPosition = cameraTransform.localPosition;
-            cameraLocalRotation = cameraTransform.localRotation;
-            cameraTransform.SetPositionAndRotation(restViewPoint.position, restViewPoint.rotation);
-        }
     }
 
     private void GetUp()
     {
-        if (restViewPoint != null && cameraTransform != null)
-        {
-            cameraTransform.localPosition = cameraLocalPosition;
-            cameraTransform.localRotation = cameraLocalRotation;
-        }
-
         if (restingKeeper != null)
         {
             restingKeeper.SetInputLocked(false);
         }
 
         restingKeeper = null;
-        cameraTransform = null;
         IsResting = false;
     }
 }

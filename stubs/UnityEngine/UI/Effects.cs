@@ -5,7 +5,6 @@ namespace UnityEngine.UI
     {
         public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance = new Vector2(1f, -1f);
-        public bool useGraphicAlpha = true;
     }
 
     public class Outline : Shadow

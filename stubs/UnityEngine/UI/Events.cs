@@ -9,13 +9,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
-    public abstract class UnityEventBase
-    {
-        public abstract void RemoveAllListeners();
-    }
-
-    [Serializable]
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
         private readonly List<UnityAction> calls = new List<UnityAction>();
 
@@ -29,7 +23,7 @@ namespace UnityEngine.Events
             calls.RemoveAll(c => c.Equals(call));
         }
 
-        public override void RemoveAllListeners()
+        public void RemoveAllListeners()
         {
             calls.Clear();
         }
@@ -45,7 +39,7 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
         private readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
@@ -59,7 +53,7 @@ namespace UnityEngine.Events
             calls.RemoveAll(c => c.Equals(call));
         }
 
-        public override void RemoveAllListeners()
+        public void RemoveAllListeners()
         {
             calls.Clear();
         }

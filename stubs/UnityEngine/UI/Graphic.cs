@@ -15,7 +15,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Image : MaskableGraphic
@@ -43,7 +42,6 @@ namespace UnityEngine.UI
         public Type type = Type.Simple;
         public FillMethod fillMethod = FillMethod.Radial360;
         public int fillOrigin;
-        public bool fillClockwise = true;
         public bool preserveAspect;
 
         public float fillAmount

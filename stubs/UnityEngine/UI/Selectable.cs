@@ -12,8 +12,6 @@ namespace UnityEngine.UI
         public Color pressedColor;
         public Color selectedColor;
         public Color disabledColor;
-        public float colorMultiplier;
-        public float fadeDuration;
 
         public static ColorBlock defaultColorBlock
         {
@@ -25,9 +23,7 @@ namespace UnityEngine.UI
                     highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
                     pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
                     selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-                    disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-                    colorMultiplier = 1f,
-                    fadeDuration = 0.1f
+                    disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f)
                 };
             }
         }

@@ -62,7 +62,5 @@ namespace UnityEngine.UI
         public float lineSpacing = 1f;
         public bool supportRichText = true;
         public bool resizeTextForBestFit;
-        public int resizeTextMinSize = 10;
-        public int resizeTextMaxSize = 40;
     }
 }
