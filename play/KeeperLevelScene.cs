@@ -94,9 +94,7 @@ public static partial class Scenes
 
         var bed = Prim(PrimitiveType.Cube, "Bed", null, new Vector3(-3f, 0.25f, -2.8f), new Vector3(1.4f, 0.5f, 2.2f));
         bed.GetComponent<Renderer>().sharedMaterial = wood;
-        var bedView = Obj("BedViewPoint", null, new Vector3(-3f, 0.9f, -3.5f));
-        bedView.transform.rotation = Quaternion.Euler(-70f, 0f, 0f);
-        bed.AddComponent<BedRestInteractable>().restViewPoint = bedView.transform;
+        bed.AddComponent<BedRestInteractable>();
 
         // The old keeper asleep on the bed, shown only on the young keeper's evening.
         var sleeper = Prim(PrimitiveType.Capsule, "SleepingKeeper", null, new Vector3(-3f, 0.75f, -2.8f), new Vector3(0.5f, 0.8f, 0.5f));

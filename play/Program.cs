@@ -29,24 +29,30 @@ public static class Program
         PrintTexts();
 
         string line;
-        while ((line = Console.ReadLine()) != null)
+        while ((line = Console.ReadLine()) != null && Command(line))
         {
-            string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length == 0 || w[0].StartsWith("#")) continue;
-            Console.WriteLine("> " + line.Trim());
-            if (w[0] == "quit") break;
-            elapsed = 0f;
-            try
-            {
-                Run(w[0], w.Length > 1 ? w[1].Trim() : "");
-            }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
-            {
-                Console.WriteLine("  [play] " + e.Message);
-            }
-            PrintLog();
-            PrintTexts();
         }
+    }
+
+    /// <summary>Runs one typed command and prints what changed on the screen; false on quit.</summary>
+    internal static bool Command(string line)
+    {
+        string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0 || w[0].StartsWith("#")) return true;
+        Console.WriteLine("> " + line.Trim());
+        if (w[0] == "quit") return false;
+        elapsed = 0f;
+        try
+        {
+            Run(w[0], w.Length > 1 ? w[1].Trim() : "");
+        }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+        {
+            Console.WriteLine("  [play] " + e.Message);
+        }
+        PrintLog();
+        PrintTexts();
+        return true;
     }
 
     static void Run(string command, string arg)
@@ -183,7 +189,7 @@ public static class Program
         foreach (var kv in now) shown[kv.Key] = kv.Value;
     }
 
-    static bool Visible(Text t)
+    internal static bool Visible(Text t)
     {
         if (!t.gameObject.activeInHierarchy || !t.enabled || t.color.a <= 0f || string.IsNullOrWhiteSpace(t.text)) return false;
         bool onCanvas = false;
