@@ -136,10 +136,6 @@ public sealed class StormSplitHUD : MonoBehaviour
 
     private void ContinueStory()
     {
-        // The victory flag would otherwise carry over, and a storm level entered later would open
-        // straight on this screen.
-        if (GameManager.Instance != null) GameManager.Instance.ResetRunState();
-
         // As the start menu's back button: the keeper's house stands in for a menu scene that is
         // not in the build, and there the young keeper's evening begins.
         if (Application.CanStreamedLevelBeLoaded(MenuSceneName))
