@@ -68,16 +68,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message)
-        {
-            EngineHost.AddLog(Convert.ToString(message));
-        }
-
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
         public static void LogWarning(object message)
         {
             EngineHost.AddLog("[warning] " + message);

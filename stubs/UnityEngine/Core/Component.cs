@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Component, Behaviour, MonoBehaviour and ScriptableObject. Written from how the game's scripts call them.
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -12,7 +11,6 @@ namespace UnityEngine
         internal bool awoken;
         internal bool started;
         internal bool enableSent;
-        internal bool destroyPending;
 
         public GameObject gameObject
         {
@@ -30,17 +28,6 @@ namespace UnityEngine
             set { if (attachedTo != null) attachedTo.name = value; }
         }
 
-        public string tag
-        {
-            get { return attachedTo.tag; }
-            set { attachedTo.tag = value; }
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return attachedTo.CompareTag(tag);
-        }
-
         // Called right after the component is attached, before Awake.
         internal virtual void OnAddedInternal()
         {
@@ -49,16 +36,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return attachedTo.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return attachedTo.GetComponent(type);
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            return attachedTo.TryGetComponent(out component);
         }
 
         public T[] GetComponents<T>()
@@ -119,11 +96,6 @@ namespace UnityEngine
             {
                 routine.finished = true;
             }
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineHost.StopCoroutines(this);
         }
     }
 

@@ -42,11 +42,6 @@ namespace UnityEngine
             get { return transformValue; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public bool activeSelf
         {
             get { return activeSelfValue; }
@@ -124,12 +119,6 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.isDestroyed);
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>()

@@ -19,11 +19,6 @@ namespace UnityEngine.InputSystem.Controls
             get { return now && !before; }
         }
 
-        public bool wasReleasedThisFrame
-        {
-            get { return !now && before; }
-        }
-
         internal void Update()
         {
             before = now;

@@ -22,11 +22,6 @@ namespace UnityEngine.SceneManagement
             get { return definition?.buildIndex ?? -1; }
         }
 
-        public bool isLoaded
-        {
-            get { return IsValid(); }
-        }
-
         public bool IsValid()
         {
             return definition != null && handle == SceneManager.CurrentHandle;
@@ -56,11 +51,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        public static int sceneCountInBuildSettings
-        {
-            get { return registry.Count; }
-        }
-
         public static Scene GetActiveScene()
         {
             return new Scene { definition = active, handle = CurrentHandle };
@@ -74,11 +64,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex)
         {
             Request(ByIndex(sceneBuildIndex), sceneBuildIndex.ToString());
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            LoadScene(sceneName);
         }
 
         private static void Request(SceneDefinition scene, string asked)

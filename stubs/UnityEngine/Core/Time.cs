@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
 
         public static float deltaTime
@@ -22,7 +21,6 @@ namespace UnityEngine
         internal static void Advance()
         {
             frameCount++;
-            unscaledDeltaTime = FrameSeconds;
             unscaledTime += FrameSeconds;
             scaledDelta = FrameSeconds * timeScale;
             time += scaledDelta;
@@ -32,7 +30,7 @@ namespace UnityEngine
         {
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
-            time = unscaledTime = unscaledDeltaTime = scaledDelta = 0f;
+            time = unscaledTime = scaledDelta = 0f;
             frameCount = 0;
             inFixedStep = false;
         }

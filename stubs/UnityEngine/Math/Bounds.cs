@@ -40,18 +40,6 @@ namespace UnityEngine
             m_Extents += new Vector3(amount, amount, amount) * 0.5f;
         }
 
-        public void Expand(Vector3 amount)
-        {
-            m_Extents += amount * 0.5f;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
         public bool Intersects(Bounds bounds)
         {
             Vector3 aMin = min, aMax = max, bMin = bounds.min, bMax = bounds.max;
@@ -66,11 +54,6 @@ namespace UnityEngine
         public float SqrDistance(Vector3 point)
         {
             return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            return IntersectRay(ray, out _);
         }
 
         // Slab test; distance is 0 when the ray starts inside.
@@ -112,9 +95,6 @@ namespace UnityEngine
             distance = tMin;
             return true;
         }
-
-        public static bool operator ==(Bounds a, Bounds b) { return a.center == b.center && a.extents == b.extents; }
-        public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
 
         public bool Equals(Bounds other) { return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents); }
         public override bool Equals(object other) { return other is Bounds b && Equals(b); }

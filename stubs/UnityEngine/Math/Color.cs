@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Color (linear floats, sRGB conversion, HSV). Written from how the game's scripts call it.
+// Stand-in for the Unity engine: Color (linear floats, sRGB conversion). Written from how the game's scripts call it.
 namespace UnityEngine
 {
     public struct Color : System.IEquatable<Color>
@@ -26,60 +26,14 @@ namespace UnityEngine
 
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-        public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
-        public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
-        public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
-        public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
-        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
-        public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new System.IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new System.IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-        }
-
-        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-        public float maxColorComponent { get { return Mathf.Max(Mathf.Max(r, g), b); } }
 
         // sRGB curve per channel; alpha is left as it is.
         public Color linear { get { return new Color(ToLinear(r), ToLinear(g), ToLinear(b), a); } }
-        public Color gamma { get { return new Color(ToGamma(r), ToGamma(g), ToGamma(b), a); } }
 
         private static float ToLinear(float c)
         {
             if (c <= 0.04045f) return c / 12.92f;
             return Mathf.Pow((c + 0.055f) / 1.055f, 2.4f);
-        }
-
-        private static float ToGamma(float c)
-        {
-            if (c <= 0f) return 0f;
-            if (c <= 0.0031308f) return c * 12.92f;
-            return 1.055f * Mathf.Pow(c, 1f / 2.4f) - 0.055f;
         }
 
         public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
@@ -88,74 +42,6 @@ namespace UnityEngine
         {
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
-
-        public static Color HSVToRGB(float H, float S, float V) { return HSVToRGB(H, S, V, true); }
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            Color c = white;
-            if (S == 0f)
-            {
-                c.r = V;
-                c.g = V;
-                c.b = V;
-                return c;
-            }
-            float h = Mathf.Repeat(H, 1f) * 6f;
-            int i = Mathf.FloorToInt(h) % 6;
-            float f = h - Mathf.Floor(h);
-            float p = V * (1f - S);
-            float q = V * (1f - S * f);
-            float t = V * (1f - S * (1f - f));
-            switch (i)
-            {
-                case 0: c.r = V; c.g = t; c.b = p; break;
-                case 1: c.r = q; c.g = V; c.b = p; break;
-                case 2: c.r = p; c.g = V; c.b = t; break;
-                case 3: c.r = p; c.g = q; c.b = V; break;
-                case 4: c.r = t; c.g = p; c.b = V; break;
-                default: c.r = V; c.g = p; c.b = q; break;
-            }
-            if (!hdr)
-            {
-                c.r = Mathf.Clamp01(c.r);
-                c.g = Mathf.Clamp01(c.g);
-                c.b = Mathf.Clamp01(c.b);
-            }
-            return c;
-        }
-
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            float max = rgbColor.maxColorComponent;
-            float min = Mathf.Min(Mathf.Min(rgbColor.r, rgbColor.g), rgbColor.b);
-            float delta = max - min;
-            V = max;
-            S = max > 0f ? delta / max : 0f;
-            if (delta == 0f)
-            {
-                H = 0f;
-                return;
-            }
-            float h;
-            if (max == rgbColor.r) h = (rgbColor.g - rgbColor.b) / delta;
-            else if (max == rgbColor.g) h = 2f + (rgbColor.b - rgbColor.r) / delta;
-            else h = 4f + (rgbColor.r - rgbColor.g) / delta;
-            H = Mathf.Repeat(h / 6f, 1f);
-        }
-
-        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
-        public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
-
-        public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
-        public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
-
-        public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
         public bool Equals(Color other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
         public override bool Equals(object other) { return other is Color c && Equals(c); }

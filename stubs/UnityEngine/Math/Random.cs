@@ -3,8 +3,7 @@ namespace UnityEngine
 {
     public static class Random
     {
-        [System.Serializable]
-        public struct State
+        private struct State
         {
             internal uint s0;
             internal uint s1;
@@ -17,12 +16,6 @@ namespace UnityEngine
         static Random()
         {
             InitState(12345);
-        }
-
-        public static State state
-        {
-            get { return s_State; }
-            set { s_State = value; }
         }
 
         public static void InitState(int seed)
@@ -75,32 +68,6 @@ namespace UnityEngine
                 return (int)(minInclusive - NextUInt() % ((long)minInclusive - maxExclusive));
             }
             return minInclusive;
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = Range(0f, 2f * Mathf.PI);
-                float r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float angle = Range(0f, 2f * Mathf.PI);
-                float r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); }
         }
     }
 }

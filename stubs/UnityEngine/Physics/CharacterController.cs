@@ -9,12 +9,9 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public float slopeLimit { get; set; } = 45f;
-        public float stepOffset { get; set; } = 0.3f;
-        public float skinWidth { get; set; } = 0.08f;
 
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
 
         // The capsule stays upright whatever the rotation; the scale stretches it.
         private float WorldRadius
@@ -127,7 +124,6 @@ namespace UnityEngine
 
             transform.position = pos;
             velocity = Time.deltaTime > 0f ? (pos - start) / Time.deltaTime : Vector3.zero;
-            collisionFlags = flags;
             isGrounded = (flags & CollisionFlags.Below) != 0;
             return flags;
         }

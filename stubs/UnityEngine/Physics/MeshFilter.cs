@@ -4,12 +4,5 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        // Unity hands out a private copy here; no script edits a shared mesh through it, so it is the same mesh.
-        public Mesh mesh
-        {
-            get => sharedMesh;
-            set => sharedMesh = value;
-        }
     }
 }

@@ -24,10 +24,8 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
-        public int cullingMask { get; set; } = -1;
         public CameraType cameraType { get; set; } = CameraType.Game;
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>

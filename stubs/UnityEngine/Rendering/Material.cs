@@ -33,18 +33,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; }
 
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
-
-        public Texture mainTexture
-        {
-            get => GetTexture("_MainTex");
-            set => SetTexture("_MainTex", value);
-        }
-
         /// <summary>The stand-in's shaders take every property name.</summary>
         public bool HasProperty(int nameID) => true;
         public bool HasProperty(string name) => true;
@@ -54,10 +42,7 @@ namespace UnityEngine
         public float GetFloat(int nameID) => floats.TryGetValue(nameID, out float v) ? v : 0f;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
 
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
         public void SetInt(string name, int value) => SetFloat(name, value);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-        public int GetInt(string name) => (int)GetFloat(name);
 
         public void SetVector(int nameID, Vector4 value) => vectors[nameID] = value;
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
@@ -71,15 +56,10 @@ namespace UnityEngine
 
         public void SetTexture(int nameID, Texture value) => textures[nameID] = value;
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public Texture GetTexture(int nameID) => textures.TryGetValue(nameID, out Texture t) ? t : null;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         public void SetOverrideTag(string tag, string val) => tags[tag] = val;
-        public string GetTag(string tag, bool searchFallbacks) => tags.TryGetValue(tag, out string v) ? v : "";
 
         internal static Vector4 ToVector(Color c) => new Vector4(c.r, c.g, c.b, c.a);
         internal static Color ToColor(Vector4 v) => new Color(v.x, v.y, v.z, v.w);

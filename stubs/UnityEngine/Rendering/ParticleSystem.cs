@@ -42,20 +42,13 @@ namespace UnityEngine
         RandomColor = 4
     }
 
-    public enum ParticleSystemStopBehavior
-    {
-        StopEmittingAndClear = 0,
-        StopEmitting = 1
-    }
-
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         private enum PlayState
         {
             NotStarted,
-            Playing,
-            Stopped
+            Playing
         }
 
         private PlayState state = PlayState.NotStarted;
@@ -74,35 +67,13 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(colorValues);
         public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(velocityValues);
 
-        /// <summary>Before any Play or Stop, a system with playOnAwake plays while its object is active.</summary>
+        /// <summary>Before any Play, a system with playOnAwake plays while its object is active.</summary>
         public bool isPlaying => state == PlayState.Playing
             || (state == PlayState.NotStarted && mainValues.playOnAwake && gameObject.activeInHierarchy);
-
-        /// <summary>Particles made by Emit, up to maxParticles; nothing else makes or ages them.</summary>
-        public int particleCount { get; private set; }
 
         public void Play(bool withChildren = true)
         {
             foreach (ParticleSystem ps in Systems(withChildren)) ps.state = PlayState.Playing;
-        }
-
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                ps.state = PlayState.Stopped;
-                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.particleCount = 0;
-            }
-        }
-
-        public void Clear(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren)) ps.particleCount = 0;
-        }
-
-        public void Emit(int count)
-        {
-            particleCount = Mathf.Min(particleCount + count, mainValues.maxParticles);
         }
 
         private ParticleSystem[] Systems(bool withChildren)
@@ -123,7 +94,6 @@ namespace UnityEngine
             public bool loop = true;
             public bool prewarm;
             public bool playOnAwake = true;
-            public float duration = 5f;
         }
 
         public struct MainModule
@@ -146,7 +116,6 @@ namespace UnityEngine
             public bool loop { get => v.loop; set => v.loop = value; }
             public bool prewarm { get => v.prewarm; set => v.prewarm = value; }
             public bool playOnAwake { get => v.playOnAwake; set => v.playOnAwake = value; }
-            public float duration { get => v.duration; set => v.duration = value; }
         }
 
         internal sealed class EmissionValues
@@ -321,12 +290,6 @@ namespace UnityEngine
                 colorMin = default;
                 colorMax = default;
                 this.gradient = gradient;
-            }
-
-            public Color color
-            {
-                get => colorMax;
-                set => colorMax = value;
             }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);

@@ -21,7 +21,6 @@ namespace UnityEngine
         public static float ambientIntensity { get; set; }
         public static float reflectionIntensity { get; set; }
         public static Light sun { get; set; }
-        public static Material skybox { get; set; }
 
         static RenderSettings()
         {
@@ -40,7 +39,6 @@ namespace UnityEngine
             ambientIntensity = 1f;
             reflectionIntensity = 1f;
             sun = null;
-            skybox = null;
         }
     }
 }

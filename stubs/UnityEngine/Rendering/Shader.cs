@@ -40,19 +40,14 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(int nameID, float value) => globalFloats[nameID] = value;
-        public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
         public static float GetGlobalFloat(int nameID) => globalFloats.TryGetValue(nameID, out float v) ? v : 0f;
         public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
 
         public static void SetGlobalVector(int nameID, Vector4 value) => globalVectors[nameID] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
         public static Vector4 GetGlobalVector(int nameID) => globalVectors.TryGetValue(nameID, out Vector4 v) ? v : Vector4.zero;
         public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
 
         public static void SetGlobalColor(int nameID, Color value) => SetGlobalVector(nameID, Material.ToVector(value));
-        public static void SetGlobalColor(string name, Color value) => SetGlobalColor(PropertyToID(name), value);
-        public static Color GetGlobalColor(int nameID) => Material.ToColor(GetGlobalVector(nameID));
-        public static Color GetGlobalColor(string name) => GetGlobalColor(PropertyToID(name));
 
         internal static void ResetState()
         {

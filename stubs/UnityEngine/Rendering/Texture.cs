@@ -41,31 +41,12 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = new Color[width * height];
         }
-
-        public TextureFormat format { get; }
-        public bool isReadable { get; private set; } = true;
 
         public void SetPixel(int x, int y, Color color)
         {
             pixels[Index(x, y)] = color;
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            return pixels[Index(x, y)];
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            colors.CopyTo(pixels, 0);
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])pixels.Clone();
         }
 
         public void Apply()
@@ -74,7 +55,6 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
         {
-            if (makeNoLongerReadable) isReadable = false;
         }
 
         // Outside coordinates clamp to the edge, as Unity's clamp mode does.
@@ -92,22 +72,9 @@ namespace UnityEngine
         {
         }
 
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        /// <summary>Pivot in pixels from the rect's corner, as Unity gives it.</summary>
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
-            return new Sprite
-            {
-                name = texture != null ? texture.name : "",
-                texture = texture,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit
-            };
+            return new Sprite { name = texture != null ? texture.name : "" };
         }
     }
 }

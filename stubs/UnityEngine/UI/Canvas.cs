@@ -13,24 +13,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder;
-        public bool overrideSorting;
-        public Camera worldCamera;
-
-        // A canvas with no canvas above it is a root canvas.
-        public bool isRootCanvas
-        {
-            get
-            {
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    if (t.GetComponent<Canvas>() != null)
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
-        }
     }
 }
 
@@ -46,16 +28,8 @@ namespace UnityEngine.UI
             ConstantPhysicalSize
         }
 
-        public enum ScreenMatchMode
-        {
-            MatchWidthOrHeight = 0,
-            Expand = 1,
-            Shrink = 2
-        }
-
         public ScaleMode uiScaleMode = ScaleMode.ConstantPixelSize;
         public Vector2 referenceResolution = new Vector2(800f, 600f);
-        public ScreenMatchMode screenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
         public float matchWidthOrHeight;
     }
 

@@ -8,21 +8,9 @@ namespace UnityEngine.EventSystems
         // Enabled event systems, the most recently enabled first.
         private static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
 
-        private GameObject selected;
-
         public static EventSystem current
         {
             get { return enabledSystems.Count > 0 ? enabledSystems[0] : null; }
-        }
-
-        public GameObject currentSelectedGameObject
-        {
-            get { return selected; }
-        }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            this.selected = selected;
         }
 
         private void OnEnable()

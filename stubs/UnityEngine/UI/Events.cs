@@ -18,19 +18,9 @@ namespace UnityEngine.Events
             calls.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            calls.RemoveAll(c => c.Equals(call));
-        }
-
-        public void RemoveAllListeners()
-        {
-            calls.Clear();
-        }
-
         public void Invoke()
         {
-            // A copy, so listeners added or removed while invoking take effect from the next call.
+            // A copy, so listeners added while invoking take effect from the next call.
             foreach (UnityAction call in calls.ToArray())
             {
                 call();
@@ -51,11 +41,6 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0> call)
         {
             calls.RemoveAll(c => c.Equals(call));
-        }
-
-        public void RemoveAllListeners()
-        {
-            calls.Clear();
         }
 
         public void Invoke(T0 arg0)

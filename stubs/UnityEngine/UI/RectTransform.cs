@@ -32,27 +32,5 @@ namespace UnityEngine
                 anchoredPosition += Vector2.Scale(offset, pivot);
             }
         }
-
-        // The rectangle in local space around the pivot. A root screen-space canvas covers the
-        // screen; any other rect is its anchors' share of the parent rect plus sizeDelta.
-        public Rect rect
-        {
-            get
-            {
-                Vector2 size;
-                Canvas canvas = GetComponent<Canvas>();
-                if (canvas != null && canvas.renderMode != RenderMode.WorldSpace && canvas.isRootCanvas)
-                {
-                    size = new Vector2(Screen.width, Screen.height);
-                }
-                else
-                {
-                    RectTransform parentRect = parent as RectTransform;
-                    Vector2 parentSize = parentRect != null ? parentRect.rect.size : Vector2.zero;
-                    size = Vector2.Scale(parentSize, anchorMax - anchorMin) + sizeDelta;
-                }
-                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
-            }
-        }
     }
 }

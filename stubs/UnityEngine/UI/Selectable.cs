@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Selectable, ColorBlock, Button, Slider and Toggle. Written from how the game's scripts call it.
+// Stand-in for the Unity engine: Selectable, ColorBlock, Button and Slider. Written from how the game's scripts call it.
 using System;
 using UnityEngine.Events;
 
@@ -10,8 +10,6 @@ namespace UnityEngine.UI
         public Color normalColor;
         public Color highlightedColor;
         public Color pressedColor;
-        public Color selectedColor;
-        public Color disabledColor;
 
         public static ColorBlock defaultColorBlock
         {
@@ -21,9 +19,7 @@ namespace UnityEngine.UI
                 {
                     normalColor = new Color(1f, 1f, 1f, 1f),
                     highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-                    pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-                    selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-                    disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f)
+                    pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f)
                 };
             }
         }
@@ -31,23 +27,9 @@ namespace UnityEngine.UI
 
     public class Selectable : MonoBehaviour
     {
-        public enum Transition
-        {
-            None,
-            ColorTint,
-            SpriteSwap,
-            Animation
-        }
-
         public bool interactable = true;
         public Graphic targetGraphic;
-        public Transition transition = Transition.ColorTint;
         public ColorBlock colors = ColorBlock.defaultColorBlock;
-
-        public virtual bool IsInteractable()
-        {
-            return interactable;
-        }
     }
 
     public class Button : Selectable
@@ -62,14 +44,6 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public enum Direction
-        {
-            LeftToRight,
-            RightToLeft,
-            BottomToTop,
-            TopToBottom
-        }
-
         [Serializable]
         public class SliderEvent : UnityEvent<float>
         {
@@ -82,7 +56,6 @@ namespace UnityEngine.UI
 
         public RectTransform fillRect;
         public RectTransform handleRect;
-        public Direction direction = Direction.LeftToRight;
         public SliderEvent onValueChanged = new SliderEvent();
 
         // Changing the range or wholeNumbers re-clamps the value, which may fire onValueChanged.
@@ -142,43 +115,6 @@ namespace UnityEngine.UI
             if (sendCallback)
             {
                 onValueChanged.Invoke(clamped);
-            }
-        }
-    }
-
-    public class Toggle : Selectable
-    {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool>
-        {
-        }
-
-        private bool on = true;
-
-        public Graphic graphic;
-        public ToggleEvent onValueChanged = new ToggleEvent();
-
-        public bool isOn
-        {
-            get { return on; }
-            set { Set(value, true); }
-        }
-
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
-        }
-
-        private void Set(bool value, bool sendCallback)
-        {
-            if (on == value)
-            {
-                return;
-            }
-            on = value;
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(on);
             }
         }
     }

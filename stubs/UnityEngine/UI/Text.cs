@@ -50,7 +50,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text = string.Empty;
         public Font font;
@@ -59,8 +59,6 @@ namespace UnityEngine.UI
         public TextAnchor alignment = TextAnchor.UpperLeft;
         public HorizontalWrapMode horizontalOverflow = HorizontalWrapMode.Wrap;
         public VerticalWrapMode verticalOverflow = VerticalWrapMode.Truncate;
-        public float lineSpacing = 1f;
         public bool supportRichText = true;
-        public bool resizeTextForBestFit;
     }
 }
