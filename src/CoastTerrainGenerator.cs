@@ -120,7 +120,7 @@ public class CoastTerrainGenerator : MonoBehaviour
                 float horDist = Vector2.Distance(new Vector2(localX, localZ), new Vector2(lighthouseLocal.x, lighthouseLocal.z));
                 // This is 1 within the plateau radius and 0 beyond radius + 15 m, so the terrain
                 // blends smoothly into the flat mount height.
-                float mountDelta = 1.0f - Mathf.SmoothStep(lighthousePlateauRadius, lighthousePlateauRadius + 15.0f, horDist);
+                float mountDelta = 1.0f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(lighthousePlateauRadius, lighthousePlateauRadius + 15.0f, horDist));
                 if (mountDelta > 0.001f)
                 {
                     float plateauY = waterLevel + lighthouseCliffHeight;
