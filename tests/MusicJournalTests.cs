@@ -1,0 +1,91 @@
+using UnityEngine;
+using Xunit;
+
+public class MusicJournalTests : GameTest
+{
+    [Fact]
+    public void EscapeOpensTheJournalInEverySceneAndPausesTheGameUntilItCloses()
+    {
+        // In play the cursor is locked and time runs; the storm's start menu holds both already.
+        var scenes = new[]
+        {
+            ("SeaFishing", CursorLockMode.Locked, 1f),
+            ("KeeperLevel", CursorLockMode.Locked, 1f),
+            ("StormSplitLevel", CursorLockMode.None, 0f)
+        };
+        foreach ((string scene, CursorLockMode cursor, float timeScale) in scenes)
+        {
+            Boot(scene);
+            Play("wait 0.5");
+            Assert.Equal(cursor, Cursor.lockState);
+            Assert.Equal(timeScale, Time.timeScale);
+
+            Play("press escape");
+            Assert.True(JournalMenuUI.IsOpen, scene);
+            Assert.True(Shows("ПАУЗА · ЖУРНАЛ СМОТРИТЕЛЯ"), scene);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            Assert.True(Cursor.visible);
+            // Nothing moves under the journal.
+            Vector3 view = Camera.main.transform.position;
+            Play("hold w 1");
+            Assert.Equal(view, Camera.main.transform.position);
+
+            // Closing gives back the time and the cursor as they were.
+            Play("press escape");
+            Assert.False(JournalMenuUI.IsOpen, scene);
+            Assert.False(Shows("ПАУЗА · ЖУРНАЛ СМОТРИТЕЛЯ"), scene);
+            Assert.Equal(timeScale, Time.timeScale);
+            Assert.Equal(cursor, Cursor.lockState);
+            Assert.Equal(cursor == CursorLockMode.None, Cursor.visible);
+        }
+    }
+
+    [Fact]
+    public void MusicFollowsTheVolumeDucksInTheMirrorAndTurnsDarkAtTheStormDoorAndTheProloguesStorm()
+    {
+        Boot("KeeperLevel");
+        GameMusicPlayer player = GameMusicPlayer.Instance;
+        AudioSource music = player.GetComponent<AudioSource>();
+        Assert.True(music.isPlaying);
+        Assert.Equal("KeeperHouseTheme", music.clip.name);
+        GameManager.Instance.SetMusicVolume(0.5f);
+        Assert.Equal(0.5f, music.volume);
+
+        // The mirror: step up to it, E; the music drops while the keeper looks, and comes back.
+        Play("mouse -900 0", "hold w 0.65", "wait 0.3", "press e", "wait 1");
+        Assert.Equal(0.5f * Find<MirrorEasterEgg>().mirrorMusicDuckVolume, music.volume, 4);
+        Play("click Назад", "wait 1");
+        Assert.Equal(0.5f, music.volume);
+
+        // The storm door fades over to the dark open-sea track in 2 s, the volume shared between them.
+        Find<StormDoorInteractable>().LoadStormScene(Find<KeeperInteraction>());
+        Play("wait 1");
+        AudioSource[] both = player.gameObject.GetComponents<AudioSource>();
+        Assert.Equal(2, both.Length);
+        Assert.Equal(0.5f, both[0].volume + both[1].volume, 3);
+        Play("wait 1.1");
+        music = Assert.Single(player.gameObject.GetComponents<AudioSource>());
+        Assert.Equal("OpenSeaDark", music.clip.name);
+        Assert.True(music.isPlaying);
+        Assert.Equal(0.5f, music.volume);
+        // One player lives on into the storm scene, still on the dark track.
+        Play("wait 13");
+        Assert.Equal("StormSplitLevel", ActiveScene);
+        Assert.Same(player, GameMusicPlayer.Instance);
+        Assert.Same(music, Assert.Single(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None), s => s.isPlaying && s.loop));
+
+        // The prologue's storm stage fades over in 4 s when the boat sails into it.
+        Boot("SeaFishing");
+        music = GameMusicPlayer.Instance.GetComponent<AudioSource>();
+        Assert.Equal("OpenSeaTheme", music.clip.name);
+        Assert.Equal(GameManager.Instance.MusicVolume, music.volume);
+        Play("wait 1", "press space", "wait 1.5", "press space", "wait 1.5", "press space", "wait 1.5", "press space", "wait 3", "press enter");
+        Transform boat = Find<BoatMovement>().transform;
+        boat.position = new Vector3(0f, boat.position.y, 400f);
+        Play("wait 2");
+        Assert.Equal(2, GameMusicPlayer.Instance.gameObject.GetComponents<AudioSource>().Length);
+        Play("wait 2.1");
+        Assert.Equal("OpenSeaDark", Assert.Single(GameMusicPlayer.Instance.gameObject.GetComponents<AudioSource>()).clip.name);
+    }
+}
