@@ -81,23 +81,6 @@ public class StormMenuTests : GameTest
     }
 
     [Fact]
-    public void RestartHintShowsOnlyOnceTheBoatIsConsumed()
-    {
-        Boot("StormSplitLevel");
-        Play("click ОК", "click Сложный", "click Начать дежурство", "wait 0.5");
-        Assert.False(Shows("Тьма поглотила лодку"));
-
-        // Shortcuts: the boat is put 150 m up the course, out of the beam, where the dark fills
-        // its shadow at once instead of in a minute.
-        Find<BoatMovement>().transform.position += Vector3.forward * 150f;
-        Find<BoatShadowExposure>().fillRateInDarkness = 100f;
-        Play("wait 0.5");
-        Assert.True(Find<BoatShadowExposure>().IsConsumed);
-        Assert.True(Shows("Тьма поглотила лодку"));
-        Assert.True(Shows("Тень: 100%"));
-    }
-
-    [Fact]
     public void FreePlayFromTheEndScreenStartsACustomRun()
     {
         Boot("StormSplitLevel");

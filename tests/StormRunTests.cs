@@ -52,6 +52,7 @@ public class StormRunTests : GameTest
         // A fast fill so the dark takes the boat in about a second.
         exposure.fillRateInDarkness = 1f;
         Assert.True(exposure.IsInLight);
+        Assert.False(Shows("Тьма поглотила лодку"));
 
         TurnBeamLeft(24);
         Assert.False(exposure.IsInLight);
