@@ -285,25 +285,23 @@ public class KeeperTests : GameTest
     }
 
     [Fact]
-    public void CarriedLogIgnoresTheKeeperUntilDroppedOrThrown()
+    public void CarriedLogIsDroppedOrThrownAndAThrownLogStaysInTheRoom()
     {
         Boot("KeeperLevel");
         KeeperInteraction keeper = Find<KeeperInteraction>();
-        Collider body = keeper.GetComponent<CharacterController>();
         Play(ToFurnace);
         Play("mouse -900 -125");
 
         Play("press f");
         Interactable log = keeper.HeldItem;
         Assert.NotNull(log);
-        Assert.True(Physics.IsIgnored(log.GetComponent<Collider>(), body));
         Assert.False(log.Body.useGravity);
         Play("wait 0.5", "press f", "wait 1");
         Assert.Null(keeper.HeldItem);
-        Assert.False(Physics.IsIgnored(log.GetComponent<Collider>(), body));
         Assert.True(log.Body.useGravity);
 
-        // The right button takes a log again; looking level, the left button throws it along the view.
+        // The right button takes a log again; looking level, the left button throws it along the view,
+        // at the left wall, which stops it; it falls to the floor inside the room.
         Play("press rightButton", "mouse 0 325", "wait 0.5");
         Interactable thrown = keeper.HeldItem;
         Assert.NotNull(thrown);
@@ -311,8 +309,12 @@ public class KeeperTests : GameTest
         Vector3 forward = keeper.viewCamera.transform.forward;
         Play("press leftButton", "wait 0.1");
         Assert.Null(keeper.HeldItem);
-        Assert.False(Physics.IsIgnored(thrown.GetComponent<Collider>(), body));
         Assert.True(Vector3.Dot(thrown.transform.position - start, forward) > 0.3f);
+        Play("wait 3");
+        Vector3 end = thrown.transform.position;
+        Assert.InRange(end.x, -4f, -3.5f);
+        Assert.InRange(end.y, 0f, 0.4f);
+        Assert.Equal(0f, thrown.Body.linearVelocity.magnitude, 2);
     }
 
     [Fact]

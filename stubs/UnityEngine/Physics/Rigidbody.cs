@@ -6,8 +6,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 linearVelocity { get; set; }
-        // Radians per second, as Unity's.
-        public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float linearDamping { get; set; }
         public float angularDamping { get; set; } = 0.05f;
@@ -65,7 +63,7 @@ namespace UnityEngine
         }
 
         // Called by the engine loop each fixed step: forces, gravity, damping (PhysX's 1/(1+dt*d)),
-        // then velocity into position and rotation; a falling body then rests on what is under it.
+        // then velocity into position; a moving body then stops at walls and rests on what is under it.
         internal void FixedStep(float dt)
         {
             if (hasPendingRotation)
@@ -88,28 +86,19 @@ namespace UnityEngine
                 v += Physics.gravity * dt;
             }
             v *= 1f / (1f + dt * linearDamping);
-            Vector3 w = angularVelocity * (1f / (1f + dt * angularDamping));
 
-            Vector3 before = transform.position;
-            transform.position = before + v * dt;
-            float spin = w.magnitude;
-            if (spin > 1e-6f)
+            Vector3 step = v * dt;
+            transform.position += step;
+            List<Collider> own = OwnColliders();
+            if (own.Count > 0)
             {
-                transform.rotation = Quaternion.AngleAxis(spin * dt * Mathf.Rad2Deg, w / spin) * transform.rotation;
-            }
-
-            if (RestOnGround(before.y - transform.position.y, dt, ref v))
-            {
-                w *= Mathf.Max(0f, 1f - 10f * dt);
+                StopAtWalls(own, new Vector3(step.x, 0f, step.z), ref v);
+                RestOnGround(own, -step.y, dt, ref v);
             }
             linearVelocity = v;
-            angularVelocity = w;
         }
 
-        // Ground check: rays down through the body's bounds from where its centre was at the last step;
-        // the body is lifted out of the highest non-trigger collider below its bottom, and loses its
-        // downward speed and some sliding speed (friction).
-        private bool RestOnGround(float fallen, float dt, ref Vector3 v)
+        private List<Collider> OwnColliders()
         {
             List<Collider> own = new List<Collider>();
             foreach (Collider c in GetComponentsInChildren<Collider>())
@@ -119,15 +108,49 @@ namespace UnityEngine
                     own.Add(c);
                 }
             }
-            if (own.Count == 0)
-            {
-                return false;
-            }
+            return own;
+        }
+
+        private static Bounds BoundsOf(List<Collider> own)
+        {
             Bounds b = own[0].bounds;
             for (int i = 1; i < own.Count; i++)
             {
                 b.Encapsulate(own[i].bounds);
             }
+            return b;
+        }
+
+        // A body moving sideways stops against the first non-trigger collider on its way (a ray from
+        // where its centre was at the last step, reaching its side) and loses its speed into that surface.
+        private void StopAtWalls(List<Collider> own, Vector3 step, ref Vector3 v)
+        {
+            float length = step.magnitude;
+            if (length < 1e-6f)
+            {
+                return;
+            }
+            Vector3 dir = step / length;
+            Bounds b = BoundsOf(own);
+            float side = Mathf.Abs(dir.x) * b.extents.x + Mathf.Abs(dir.z) * b.extents.z;
+            if (!Physics.RaycastNearest(b.center - step, dir, length + side, c => IsOwnOrIgnored(c, own), out RaycastHit hit))
+            {
+                return;
+            }
+            transform.position -= dir * (length + side - hit.distance);
+            float into = Vector3.Dot(v, hit.normal);
+            if (into < 0f)
+            {
+                v -= hit.normal * into;
+            }
+        }
+
+        // Ground check: rays down through the body's bounds from where its centre was at the last step;
+        // the body is lifted out of the highest non-trigger collider below its bottom, and loses its
+        // downward speed and some sliding speed (friction).
+        private void RestOnGround(List<Collider> own, float fallen, float dt, ref Vector3 v)
+        {
+            Bounds b = BoundsOf(own);
 
             float startY = b.center.y + Mathf.Max(0f, fallen);
             float reach = startY - b.min.y;
@@ -148,7 +171,7 @@ namespace UnityEngine
             }
             if (float.IsNegativeInfinity(groundY))
             {
-                return false;
+                return;
             }
 
             transform.position += Vector3.up * (groundY - b.min.y);
@@ -159,7 +182,6 @@ namespace UnityEngine
             Vector3 slide = new Vector3(v.x, 0f, v.z);
             slide = Vector3.MoveTowards(slide, Vector3.zero, 0.6f * Physics.gravity.magnitude * dt);
             v = new Vector3(slide.x, v.y, slide.z);
-            return true;
         }
 
         private bool IsOwnOrIgnored(Collider c, List<Collider> own)
