@@ -16,7 +16,7 @@ public static partial class Scenes
         EngineHost.RegisterScene("StormSplitLevel", BuildStormSplitLevel);
     }
 
-    // Every scene carries a music player (only the first one lives on) and the pause journal.
+    // Every scene carries its music player, with its own track, and the pause journal.
     static void AddMusicAndJournal(string track)
     {
         var music = new GameObject("GameMusicPlayer");

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Background music. One player lives across scene loads and loops the track of its AudioSource
-/// at the GameManager's music volume. The storm door and the prologue's storm stage crossfade it
-/// to the dark open-sea track, and the mirror ducks it while the player looks into it.
+/// Background music. Each scene's player loops that scene's track, the one on its AudioSource, at
+/// the GameManager's music volume. The storm door and the prologue's storm stage crossfade it to
+/// the dark open-sea track, and the mirror ducks it while the player looks into it.
 /// </summary>
 [DisallowMultipleComponent]
 [RequireComponent(typeof(AudioSource))]
@@ -25,45 +25,27 @@ public class GameMusicPlayer : MonoBehaviour
 
     private void Awake()
     {
-        // The first player wins, as with GameManager. Every scene carries one, so the copy in the
-        // next scene must go, or the music would restart from the top on each load.
-        if (Instance != null && Instance != this)
-        {
-            Destroy(gameObject);
-            return;
-        }
-
         Instance = this;
-        DontDestroyOnLoad(gameObject);
 
         current = GetComponent<AudioSource>();
         current.loop = true;
 
-        // GameManager exists before the first scene loads, so the volume slider reaches the music
-        // from the start.
-        if (GameManager.Instance != null)
-        {
-            GameManager.Instance.OnSettingsChanged += ApplyVolumes;
-        }
+        // GameManager exists before the first scene loads.
+        GameManager.Instance.OnSettingsChanged += ApplyVolumes;
 
         ApplyVolumes();
-        if (current.clip != null && !current.isPlaying)
-        {
-            current.Play();
-        }
+        current.Play();
     }
 
     private void OnDestroy()
     {
-        // A destroyed duplicate never subscribed and must not clear the live player.
-        if (Instance != this) return;
-
+        // On quit the GameManager may be gone first.
         if (GameManager.Instance != null)
         {
             GameManager.Instance.OnSettingsChanged -= ApplyVolumes;
         }
-
-        Instance = null;
+        // The next scene's player may have taken over already.
+        if (Instance == this) Instance = null;
     }
 
     private void Update()
@@ -86,12 +68,6 @@ public class GameMusicPlayer : MonoBehaviour
     {
         // A second call while on the dark track (or fading to it) would restart it from silence.
         if (openSeaDarkClip == null || current.clip == openSeaDarkClip) return;
-
-        // A fade already running is cut short: its old track stops where it is.
-        if (previous != null)
-        {
-            Destroy(previous);
-        }
 
         var next = gameObject.AddComponent<AudioSource>();
         next.playOnAwake = false;
@@ -120,14 +96,16 @@ public class GameMusicPlayer : MonoBehaviour
 
     private float FadeProgress()
     {
-        if (previous == null || fadeSeconds <= 0f) return 1f;
+        if (previous == null) return 1f;
         return Mathf.Clamp01((Time.unscaledTime - fadeStartTime) / fadeSeconds);
     }
 
     private void ApplyVolumes()
     {
-        // Without a GameManager the music plays at full volume.
-        float level = GameManager.Instance != null ? GameManager.Instance.MusicVolume : 1f;
+        // As GameManager sets the looping sources: music / sfx, which the listener's sfx volume
+        // brings back to the music volume.
+        GameManager settings = GameManager.Instance;
+        float level = settings.SfxVolume > 0.001f ? Mathf.Clamp01(settings.MusicVolume / settings.SfxVolume) : 0f;
         if (ducked) level *= duckVolume;
 
         float t = FadeProgress();

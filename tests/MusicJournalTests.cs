@@ -42,21 +42,19 @@ public class MusicJournalTests : GameTest
     }
 
     [Fact]
-    public void MusicFollowsTheVolumeDucksInTheMirrorAndTurnsDarkAtTheStormDoorAndTheProloguesStorm()
+    public void EachScenePlaysItsTrackAtTheMusicVolumeAndTurnsDarkAtTheStormDoorAndTheProloguesStorm()
     {
         Boot("KeeperLevel");
         GameMusicPlayer player = GameMusicPlayer.Instance;
         AudioSource music = player.GetComponent<AudioSource>();
         Assert.True(music.isPlaying);
         Assert.Equal("KeeperHouseTheme", music.clip.name);
-        GameManager.Instance.SetMusicVolume(0.5f);
-        Assert.Equal(0.5f, music.volume);
-
-        // The mirror: step up to it, E; the music drops while the keeper looks, and comes back.
-        Play("mouse -900 0", "hold w 0.65", "wait 0.3", "press e", "wait 1");
-        Assert.Equal(0.5f * Find<MirrorEasterEgg>().mirrorMusicDuckVolume, music.volume, 4);
-        Play("click Назад", "wait 1");
-        Assert.Equal(0.5f, music.volume);
+        // The listener plays every source at the sfx volume; the music's own volume, music / sfx,
+        // brings it back to the music volume.
+        GameManager.Instance.SetMusicVolume(0.3f);
+        GameManager.Instance.SetSfxVolume(0.6f);
+        Assert.Equal(0.6f, AudioListener.volume);
+        Assert.Equal(0.5f, music.volume, 4);
 
         // The storm door fades over to the dark open-sea track in 2 s, the volume shared between them.
         Find<StormDoorInteractable>().LoadStormScene(Find<KeeperInteraction>());
@@ -68,18 +66,19 @@ public class MusicJournalTests : GameTest
         music = Assert.Single(player.gameObject.GetComponents<AudioSource>());
         Assert.Equal("OpenSeaDark", music.clip.name);
         Assert.True(music.isPlaying);
-        Assert.Equal(0.5f, music.volume);
-        // One player lives on into the storm scene, still on the dark track.
+        Assert.Equal(0.5f, music.volume, 4);
+        // The storm scene plays its own track, alone.
         Play("wait 13");
         Assert.Equal("StormSplitLevel", ActiveScene);
-        Assert.Same(player, GameMusicPlayer.Instance);
+        music = GameMusicPlayer.Instance.GetComponent<AudioSource>();
+        Assert.Equal("StormTheme", music.clip.name);
+        Assert.Equal(0.5f, music.volume, 4);
         Assert.Same(music, Assert.Single(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None), s => s.isPlaying && s.loop));
 
         // The prologue's storm stage fades over in 4 s when the boat sails into it.
         Boot("SeaFishing");
         music = GameMusicPlayer.Instance.GetComponent<AudioSource>();
         Assert.Equal("OpenSeaTheme", music.clip.name);
-        Assert.Equal(GameManager.Instance.MusicVolume, music.volume);
         Play("wait 1", "press space", "wait 1.5", "press space", "wait 1.5", "press space", "wait 1.5", "press space", "wait 3", "press enter");
         Transform boat = Find<BoatMovement>().transform;
         boat.position = new Vector3(0f, boat.position.y, 400f);

@@ -65,6 +65,7 @@ public class PrologueTests : GameTest
         Assert.True(Shows("Чуть ранее на маяке..."));
         Play("wait 4");
         Assert.Equal("KeeperLevel", ActiveScene);
+        Assert.Equal("KeeperHouseTheme", GameMusicPlayer.Instance.GetComponent<AudioSource>().clip.name);
     }
 
     [Fact]
