@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -15,6 +16,7 @@ public static class Program
 {
     static readonly Dictionary<Text, string> shown = new Dictionary<Text, string>();
     static float elapsed;
+    static GameObject hovered;
 
     public static void Main(string[] args)
     {
@@ -91,6 +93,9 @@ public static class Program
             case "slide":
                 Slide(arg);
                 break;
+            case "hover":
+                Hover(arg);
+                break;
             case "show":
                 Show(arg);
                 break;
@@ -144,6 +149,26 @@ public static class Program
         }
         slider.value = Num(arg.Substring(cut + 1));
         Console.WriteLine($"  {name} = {slider.value.ToString("0.##", CultureInfo.InvariantCulture)}");
+        Frames(0f);
+    }
+
+    // Pointer exit to the element hovered before, then pointer enter to the named one, as Unity's
+    // UI sends them when the pointer moves.
+    static void Hover(string name)
+    {
+        var target = EngineHost.All<Transform>().FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
+        if (target == null)
+        {
+            Console.WriteLine("  [play] no active element: " + name);
+            return;
+        }
+        var data = new PointerEventData();
+        if (hovered != null)
+        {
+            foreach (var h in hovered.GetComponents<IPointerExitHandler>()) h.OnPointerExit(data);
+        }
+        hovered = target.gameObject;
+        foreach (var h in hovered.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
         Frames(0f);
     }
 

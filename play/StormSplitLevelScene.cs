@@ -106,24 +106,24 @@ public static partial class Scenes
 
         var page1 = UiRect("FreePage1", fp, new Vector2(0f, -10f), new Vector2(1400f, 560f)).transform;
         UiText("RouteHeader", page1, "<b>Маршрут и шхуна</b>", 22, new Vector2(-350f, 250f), new Vector2(600f, 40f));
-        menu.stepsSlider = SettingRow(page1, "Steps", "Длина пути", -350f, 180f, 12f, 60f, true, out menu.stepsValText);
-        menu.boatSpeedSlider = SettingRow(page1, "BoatSpeed", "Скорость шхуны", -350f, 110f, 0.5f, 1.5f, false, out menu.boatSpeedValText);
-        menu.shadowToggleBtn = ToggleRow(page1, "Shadow", "Тень во тьме", -350f, 40f, out menu.shadowToggleText);
-        menu.shadowRateSlider = SettingRow(page1, "ShadowRate", "Скорость тени", -350f, -30f, 0f, 2f, false, out menu.shadowRateValText);
-        menu.heatSlider = SettingRow(page1, "Heat", "Перегрев линзы", -350f, -100f, 0f, 2f, false, out menu.heatValText);
+        menu.stepsSlider = SettingRow(page1, "Steps", "Длина пути", -350f, 180f, 12f, 60f, true, "Сколько шагов курса от маяка до гавани: больше шагов — длиннее путь.", out menu.stepsValText);
+        menu.boatSpeedSlider = SettingRow(page1, "BoatSpeed", "Скорость шхуны", -350f, 110f, 0.5f, 1.5f, false, "Во сколько раз быстрее или медленнее идёт шхуна.", out menu.boatSpeedValText);
+        menu.shadowToggleBtn = ToggleRow(page1, "Shadow", "Тень во тьме", -350f, 40f, "Вне луча маяка шхуну накрывает тень, и она начинает тонуть.", out menu.shadowToggleText);
+        menu.shadowRateSlider = SettingRow(page1, "ShadowRate", "Скорость тени", -350f, -30f, 0f, 2f, false, "Как быстро тень накрывает шхуну вне луча.", out menu.shadowRateValText);
+        menu.heatSlider = SettingRow(page1, "Heat", "Перегрев линзы", -350f, -100f, 0f, 2f, false, "Как быстро греется линза в узком луче; при 0 она не перегревается.", out menu.heatValText);
         UiText("TentaclesHeader", page1, "<b>Щупальца</b>", 22, new Vector2(350f, 250f), new Vector2(600f, 40f));
-        menu.tentaclesToggleBtn = ToggleRow(page1, "Tentacles", "Включены", 350f, 180f, out menu.tentaclesToggleText);
-        menu.maxTentaclesSlider = SettingRow(page1, "MaxTentacles", "Не больше", 350f, 110f, 0f, 6f, true, out menu.maxTentaclesValText);
-        menu.tentacleFreqSlider = SettingRow(page1, "TentacleFreq", "Частота появления", 350f, 40f, 0.25f, 3f, false, out menu.tentacleFreqValText);
-        menu.tentacleHpSlider = SettingRow(page1, "TentacleHp", "Живучесть", 350f, -30f, 0.25f, 3f, false, out menu.tentacleHpValText);
-        menu.tentacleSpeedSlider = SettingRow(page1, "TentacleSpeed", "Скорость", 350f, -100f, 0.25f, 2f, false, out menu.tentacleSpeedValText);
-        menu.ambushToggleBtn = ToggleRow(page1, "Ambush", "Засады (−30 HP)", 350f, -170f, out menu.ambushToggleText);
+        menu.tentaclesToggleBtn = ToggleRow(page1, "Tentacles", "Включены", 350f, 180f, "Щупальца поднимаются из моря, хватают шхуну и тормозят её.", out menu.tentaclesToggleText);
+        menu.maxTentaclesSlider = SettingRow(page1, "MaxTentacles", "Не больше", 350f, 110f, 0f, 6f, true, "Сколько щупалец может быть в море сразу.", out menu.maxTentaclesValText);
+        menu.tentacleFreqSlider = SettingRow(page1, "TentacleFreq", "Частота появления", 350f, 40f, 0.25f, 3f, false, "Как часто поднимаются новые щупальца.", out menu.tentacleFreqValText);
+        menu.tentacleHpSlider = SettingRow(page1, "TentacleHp", "Живучесть", 350f, -30f, 0.25f, 3f, false, "Сколько луча выдерживают щупальца и миномётчики.", out menu.tentacleHpValText);
+        menu.tentacleSpeedSlider = SettingRow(page1, "TentacleSpeed", "Скорость", 350f, -100f, 0.25f, 2f, false, "Как быстро щупальца ползут к шхуне.", out menu.tentacleSpeedValText);
+        menu.ambushToggleBtn = ToggleRow(page1, "Ambush", "Засады (−30 HP)", 350f, -170f, "Щупальце, у которого осталось 30 HP, один раз ныряет и уходит от луча.", out menu.ambushToggleText);
 
         var page2 = UiRect("FreePage2", fp, new Vector2(0f, -10f), new Vector2(1400f, 560f)).transform;
         UiText("MortarsHeader", page2, "<b>Глубинные миномёты</b>", 22, new Vector2(-350f, 250f), new Vector2(600f, 40f));
-        menu.mortarsToggleBtn = ToggleRow(page2, "Mortars", "Миномётчики", -350f, 180f, out menu.mortarsToggleText);
-        menu.maxMortarsSlider = SettingRow(page2, "MaxMortars", "Не больше", -350f, 110f, 0f, 4f, true, out menu.maxMortarsValText);
-        menu.mortarRateSlider = SettingRow(page2, "MortarRate", "Частота залпов", -350f, 40f, 0.25f, 3f, false, out menu.mortarRateValText);
+        menu.mortarsToggleBtn = ToggleRow(page2, "Mortars", "Миномётчики", -350f, 180f, "Миномётчики поднимаются из глубины и обстреливают шхуну.", out menu.mortarsToggleText);
+        menu.maxMortarsSlider = SettingRow(page2, "MaxMortars", "Не больше", -350f, 110f, 0f, 4f, true, "Сколько миномётчиков может быть в море сразу.", out menu.maxMortarsValText);
+        menu.mortarRateSlider = SettingRow(page2, "MortarRate", "Частота залпов", -350f, 40f, 0.25f, 3f, false, "Как часто миномётчики стреляют и появляются.", out menu.mortarRateValText);
         menu.summaryText = UiText("Summary", page2, "", 20, new Vector2(350f, 60f), new Vector2(620f, 380f));
         menu.summaryText.alignment = TextAnchor.UpperLeft;
         menu.freePage1 = page1.gameObject;
@@ -144,20 +144,30 @@ public static partial class Scenes
         menu.freePlayCanvas = free;
     }
 
-    // A caption, a slider and the text that shows its value.
-    static Slider SettingRow(Transform page, string name, string caption, float x, float y, float min, float max, bool whole, out Text valueText)
+    // A caption, a slider with the caption and tip as its hover help, and the text that shows its value.
+    static Slider SettingRow(Transform page, string name, string caption, float x, float y, float min, float max, bool whole, string tip, out Text valueText)
     {
         UiText(name + "Label", page, caption, 20, new Vector2(x - 190f, y), new Vector2(220f, 40f));
         valueText = UiText(name + "Value", page, "", 20, new Vector2(x + 240f, y), new Vector2(110f, 40f));
-        return UiSlider(name + "Slider", page, min, max, whole, new Vector2(x + 40f, y));
+        var slider = UiSlider(name + "Slider", page, min, max, whole, new Vector2(x + 40f, y));
+        AddTooltip(slider.gameObject, caption, tip);
+        return slider;
     }
 
-    // A caption and an on/off button whose label the menu sets.
-    static Button ToggleRow(Transform page, string name, string caption, float x, float y, out Text label)
+    // A caption and an on/off button, with the caption and tip as its hover help, whose label the menu sets.
+    static Button ToggleRow(Transform page, string name, string caption, float x, float y, string tip, out Text label)
     {
         UiText(name + "Label", page, caption, 20, new Vector2(x - 190f, y), new Vector2(220f, 40f));
         var btn = UiButton(name + "Toggle", page, "", new Vector2(x + 40f, y), new Vector2(140f, 44f));
+        AddTooltip(btn.gameObject, caption, tip);
         label = btn.GetComponentInChildren<Text>();
         return btn;
+    }
+
+    static void AddTooltip(GameObject control, string title, string body)
+    {
+        var tooltip = control.AddComponent<StormSettingTooltip>();
+        tooltip.title = title;
+        tooltip.body = body;
     }
 }

@@ -92,7 +92,20 @@ public class StormMenuTests : GameTest
         Assert.False(Shows("ОК"));
         Assert.False(StormSplitHUD.IsEndScreenOpen);
 
-        Play("click FreeHardButton", "slide StepsSlider 20", "click ShadowToggle", "click NextPageButton");
+        // The pointer on a setting shows its tooltip, on the next one replaces it; a page change hides it.
+        StormStartMenuUI menu = StormStartMenuUI.Instance;
+        Play("hover StepsSlider");
+        Assert.True(menu.tooltipPanel.gameObject.activeInHierarchy);
+        Assert.Equal("Длина пути", menu.tooltipTitleText.text);
+        Assert.True(Shows("Сколько шагов курса от маяка до гавани"));
+        Play("hover HeatSlider");
+        Assert.Equal("Перегрев линзы", menu.tooltipTitleText.text);
+        Assert.True(Shows("Как быстро греется линза"));
+        Assert.False(Shows("Сколько шагов курса"));
+        Play("click NextPageButton");
+        Assert.False(menu.tooltipPanel.gameObject.activeInHierarchy);
+
+        Play("click PrevPageButton", "click FreeHardButton", "slide StepsSlider 20", "click ShadowToggle", "click NextPageButton");
         Assert.True(Shows("Стр. 2 / 2"));
         Assert.True(Shows("Своя конфигурация"));
         Assert.True(Shows("Длина пути:</b> 20 узлов"));

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: EventSystem and the Input System UI input module. Written from how the game's scripts call it.
+// Stand-in for the Unity engine: EventSystem, the pointer enter and exit handlers, and the Input System UI input module. Written from how the game's scripts call it.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -28,6 +28,21 @@ namespace UnityEngine.EventSystems
         {
             enabledSystems.Clear();
         }
+    }
+
+    // What the pointer handlers are told; play's hover sends it.
+    public class PointerEventData
+    {
+    }
+
+    public interface IPointerEnterHandler
+    {
+        void OnPointerEnter(PointerEventData eventData);
+    }
+
+    public interface IPointerExitHandler
+    {
+        void OnPointerExit(PointerEventData eventData);
     }
 }
 
