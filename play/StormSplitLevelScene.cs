@@ -13,6 +13,8 @@ public static partial class Scenes
         moonGo.transform.rotation = Quaternion.Euler(35f, 140f, 0f);
         var moon = AddLight(moonGo, LightType.Directional, new Color(0.45f, 0.55f, 0.85f), 0.08f, 10f);
         RenderSettings.sun = moon;
+        // The scene's lighting settings: its fog is the dark night's sky, which lightning blends from and back to.
+        RenderSettings.fogColor = Color.black;
 
         var rock = Mat("SeaRock", new Color(0.2f, 0.21f, 0.24f));
         var coastGo = new GameObject("CoastlineTerrain");

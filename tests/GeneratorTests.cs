@@ -129,6 +129,7 @@ public class GeneratorTests : GameTest
         Play("wait 2");
         Assert.Equal(0f, lightning.FlashStrength);
         Assert.Equal(dark, moon.intensity);
+        Assert.Equal(Find<SeaLighting>().darkNight.skyColor, Camera.main.backgroundColor);
 
         // Weather: preset transitions over time, at once, and direct blends (which stop a transition).
         var weather = Find<OceanWeather>();

@@ -86,7 +86,11 @@ public class StormMenuTests : GameTest
         Boot("StormSplitLevel");
         Play("click ОК", "click Начать дежурство");
         Find<BoatMovement>().transform.position = Find<SeaMapGenerator>().GoalPosition;
-        Play("wait 0.2", "click Свободная игра", "wait 0.1");
+        // The loaded scene shows as its first frame does: free play's page 1, not the story menu or page 2.
+        Play("wait 0.2", "click Свободная игра");
+        Assert.True(Shows("Стр. 1 / 2"));
+        Assert.False(Shows("ШТОРМОВОЕ ДЕЖУРСТВО"));
+        Assert.False(Shows("Миномётчики"));
         Assert.True(GameManager.Instance.IsFreePlayMode);
         Assert.True(Shows("СВОБОДНОЕ ПЛАВАНИЕ"));
         Assert.False(Shows("ОК"));
