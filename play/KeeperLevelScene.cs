@@ -35,7 +35,6 @@ public static partial class Scenes
         var interaction = keeper.AddComponent<KeeperInteraction>();
         interaction.viewCamera = keeperCam;
         var ui = new GameObject("KeeperInteractionUI").AddComponent<KeeperInteractionUI>();
-        ui.interaction = interaction;
         interaction.interactionUI = ui;
 
         var tasks = new GameObject("KeeperTasksManager").AddComponent<KeeperTasksManager>();

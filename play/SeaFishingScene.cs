@@ -3,8 +3,9 @@ using UnityEngine;
 public static partial class Scenes
 {
     /// <summary>
-    /// 0 SeaFishing, the prologue: the boat sails +Z from the origin toward Phase2Point; the coast
-    /// and its lighthouse are built by the prologue itself.
+    /// 0 SeaFishing, the prologue: the boat sails +Z from the origin toward Phase2Point. The scene
+    /// has no distant coast (DistantCoastAnchor), so the prologue builds only a fallback lighthouse
+    /// light at z 750 in its place, besides its own boundary walls, reef and UI.
     /// </summary>
     static void BuildSeaFishing()
     {

@@ -67,7 +67,7 @@ public class GameMusicPlayer : MonoBehaviour
     public void CrossfadeToOpenSeaDark(float seconds)
     {
         // A second call while on the dark track (or fading to it) would restart it from silence.
-        if (openSeaDarkClip == null || current.clip == openSeaDarkClip) return;
+        if (current.clip == openSeaDarkClip) return;
 
         var next = gameObject.AddComponent<AudioSource>();
         next.playOnAwake = false;

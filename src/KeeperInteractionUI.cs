@@ -9,10 +9,7 @@ using UnityEngine.UI;
 [DisallowMultipleComponent]
 public sealed class KeeperInteractionUI : MonoBehaviour
 {
-    [InspectorName("Взаимодействие смотрителя")]
-    [Tooltip("Пусто — найдётся в сцене само.")]
-    public KeeperInteraction interaction;
-
+    private KeeperInteraction interaction;
     private Image fadeImage;
     private Text promptText;
     private GameObject progressRoot;
@@ -110,14 +107,13 @@ public sealed class KeeperInteractionUI : MonoBehaviour
             return string.Empty;
         }
 
-        // A name that already names its key (the boiled kettle) does not get it twice.
         string label = item.displayName;
-        if (item.allowActivate && !label.Contains("[E]"))
+        if (item.allowActivate)
         {
             label += "  [E]";
         }
         // With something in hand, F drops it instead of picking up, so the hint is left out.
-        if (item.allowPickup && actor.HeldItem == null && !label.Contains("[F]"))
+        if (item.allowPickup && actor.HeldItem == null)
         {
             label += "  [F] — взять";
         }

@@ -66,8 +66,7 @@ public sealed class KettleInteractable : MonoBehaviour
         }
         else if (IsBoiled)
         {
-            // The key is part of the name, so the prompt does not add it a second time.
-            interactable.displayName = "Чайник вскипел — выпить чаю [E]";
+            interactable.displayName = "Чайник вскипел — выпить чаю";
         }
         else if (isHeating)
         {

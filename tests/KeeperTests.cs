@@ -62,7 +62,7 @@ public class KeeperTests : GameTest
         Assert.True(Shows("Попейте горячего чая"));
         // Up to the kettle on the furnace.
         Play("mouse 73 200");
-        Assert.Contains("Чайник вскипел — выпить чаю [E]", Screen());
+        Assert.Contains("Чайник вскипел — выпить чаю  [E]", Screen());
         Play("press e");
         Assert.True(Shows("Соберите керосин (0/2)"));
         // The two oil cans on the table to the right.
@@ -335,7 +335,7 @@ public class KeeperTests : GameTest
         Assert.False(kettle.IsTeaDrunk);
         Assert.Contains("Чайник (греется...)  [E]", Screen());
         Play("wait 1");
-        Assert.Contains("Чайник вскипел — выпить чаю [E]", Screen());
+        Assert.Contains("Чайник вскипел — выпить чаю  [E]", Screen());
         // The fire goes out before the tea is drunk: the kettle is cold again and E does nothing.
         Play("wait 1.5", "press e");
         Assert.False(kettle.IsTeaDrunk);

@@ -24,7 +24,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {

@@ -46,10 +46,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class TextAreaAttribute : Attribute
     {
-        public TextAreaAttribute()
-        {
-        }
-
         public TextAreaAttribute(int minLines, int maxLines)
         {
         }
@@ -120,7 +116,7 @@ namespace UnityEngine
         public int order { get; }
     }
 
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+    public enum RuntimeInitializeLoadType { BeforeSceneLoad }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute

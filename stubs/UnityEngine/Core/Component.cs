@@ -38,11 +38,6 @@ namespace UnityEngine
             return attachedTo.GetComponent<T>();
         }
 
-        public T[] GetComponents<T>()
-        {
-            return attachedTo.GetComponents<T>();
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return attachedTo.GetComponentInChildren<T>(includeInactive);

@@ -7,10 +7,10 @@ namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
 
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     [Flags]
-    public enum HideFlags { None = 0, DontSave = 52 }
+    public enum HideFlags { DontSave = 52 }
 
     public class Object
     {

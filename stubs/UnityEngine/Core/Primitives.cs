@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube }
 
     internal static class PrimitiveFactory
     {
@@ -22,12 +22,8 @@ namespace UnityEngine
                 case PrimitiveType.Sphere:
                     go.AddComponent<SphereCollider>();
                     break;
-                case PrimitiveType.Capsule:
-                case PrimitiveType.Cylinder:
-                    go.AddComponent<CapsuleCollider>();
-                    break;
                 default:
-                    go.AddComponent<MeshCollider>().sharedMesh = MeshOf(type);
+                    go.AddComponent<CapsuleCollider>();
                     break;
             }
             return go;
@@ -49,17 +45,6 @@ namespace UnityEngine
                         v.Add(new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f));
                     }
                     t.AddRange(new[] { 0, 2, 3, 0, 3, 1, 4, 5, 7, 4, 7, 6, 0, 4, 6, 0, 6, 2, 1, 3, 7, 1, 7, 5, 0, 1, 5, 0, 5, 4, 2, 6, 7, 2, 7, 3 });
-                    break;
-                case PrimitiveType.Plane:
-                case PrimitiveType.Quad:
-                    float h = type == PrimitiveType.Plane ? 5f : 0.5f;
-                    for (int i = 0; i < 4; i++)
-                    {
-                        float a = (i & 1) == 0 ? -h : h;
-                        float b = (i & 2) == 0 ? -h : h;
-                        v.Add(type == PrimitiveType.Plane ? new Vector3(a, 0f, b) : new Vector3(a, b, 0f));
-                    }
-                    t.AddRange(type == PrimitiveType.Plane ? new[] { 0, 2, 3, 0, 3, 1 } : new[] { 0, 3, 2, 0, 1, 3 });
                     break;
                 default:
                     // Sphere, capsule and cylinder share a ring mesh stretched to their height.

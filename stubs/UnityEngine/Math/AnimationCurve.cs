@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AnimationCurve and Keyframe, the keys kept in time order. Written from how the game's scripts call it.
+// Stand-in for the Unity engine: AnimationCurve and Keyframe. Written from how the game's scripts call it.
 namespace UnityEngine
 {
     public struct Keyframe
@@ -13,23 +13,11 @@ namespace UnityEngine
         }
     }
 
+    // Only handed to particle systems, which draw nothing, so nothing reads the keys.
     public class AnimationCurve
     {
-        private Keyframe[] m_Keys;
-
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
-        }
-
-        public Keyframe[] keys
-        {
-            get { return (Keyframe[])m_Keys.Clone(); }
-            set
-            {
-                m_Keys = value != null ? (Keyframe[])value.Clone() : new Keyframe[0];
-                System.Array.Sort(m_Keys, (p, q) => p.time.CompareTo(q.time));
-            }
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Bounds, an axis-aligned box. Written from how the game's scripts call it.
 namespace UnityEngine
 {
-    public struct Bounds : System.IEquatable<Bounds>
+    public struct Bounds
     {
         private Vector3 m_Center;
         private Vector3 m_Extents;
@@ -94,15 +94,6 @@ namespace UnityEngine
             }
             distance = tMin;
             return true;
-        }
-
-        public bool Equals(Bounds other) { return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents); }
-        public override bool Equals(object other) { return other is Bounds b && Equals(b); }
-        public override int GetHashCode() { return System.HashCode.Combine(m_Center, m_Extents); }
-
-        public override string ToString()
-        {
-            return "Center: " + m_Center + ", Extents: " + m_Extents;
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Color (linear floats, sRGB conversion). Written from how the game's scripts call it.
 namespace UnityEngine
 {
-    public struct Color : System.IEquatable<Color>
+    public struct Color
     {
         public float r;
         public float g;
@@ -41,15 +41,6 @@ namespace UnityEngine
         public static Color LerpUnclamped(Color a, Color b, float t)
         {
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        public bool Equals(Color other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
-        public override bool Equals(object other) { return other is Color c && Equals(c); }
-        public override int GetHashCode() { return System.HashCode.Combine(r, g, b, a); }
-
-        public override string ToString()
-        {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Gradient and its colour and alpha keys, blended linearly. Written from how the game's scripts call it.
+// Stand-in for the Unity engine: Gradient and its colour and alpha keys. Written from how the game's scripts call it.
 namespace UnityEngine
 {
     public struct GradientColorKey
@@ -25,25 +25,11 @@ namespace UnityEngine
         }
     }
 
+    // Nothing is drawn, so nothing reads the keys.
     public class Gradient
     {
-        private GradientColorKey[] m_ColorKeys;
-        private GradientAlphaKey[] m_AlphaKeys;
-
-        // A new gradient is opaque white, as Unity's.
-        public Gradient()
-        {
-            SetKeys(
-                new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) },
-                new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
-        }
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            m_ColorKeys = (GradientColorKey[])colorKeys.Clone();
-            m_AlphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
-            System.Array.Sort(m_ColorKeys, (p, q) => p.time.CompareTo(q.time));
-            System.Array.Sort(m_AlphaKeys, (p, q) => p.time.CompareTo(q.time));
         }
     }
 }

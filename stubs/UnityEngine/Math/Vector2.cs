@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Vector2. Written from how the game's scripts call it.
 namespace UnityEngine
 {
-    public struct Vector2 : System.IEquatable<Vector2>
+    public struct Vector2
     {
         public const float kEpsilon = 1e-5f;
 
@@ -46,14 +46,5 @@ namespace UnityEngine
         public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
         public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
         public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-
-        public bool Equals(Vector2 other) { return x == other.x && y == other.y; }
-        public override bool Equals(object other) { return other is Vector2 v && Equals(v); }
-        public override int GetHashCode() { return System.HashCode.Combine(x, y); }
-
-        public override string ToString()
-        {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
-        }
     }
 }

@@ -31,7 +31,7 @@ namespace UnityEngine
                 return false;
             }
             Matrix4x4 m = transform.localToWorldMatrix;
-            if (!ReferenceEquals(mesh, cachedMesh) || mesh.version != cachedVersion || m != cachedMatrix)
+            if (!ReferenceEquals(mesh, cachedMesh) || mesh.version != cachedVersion || !Matrix4x4.Same(m, cachedMatrix))
             {
                 Vector3[] local = mesh.VerticesNoCopy;
                 worldVertices = new Vector3[local.Length];

@@ -12,23 +12,17 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal = 0,
-        Ignore = 1,
-        Collide = 2
+        Ignore = 1
     }
 
     public enum RigidbodyInterpolation
     {
-        None = 0,
-        Interpolate = 1,
-        Extrapolate = 2
+        Interpolate = 1
     }
 
     public enum CollisionDetectionMode
     {
-        Discrete = 0,
-        Continuous = 1,
-        ContinuousDynamic = 2,
-        ContinuousSpeculative = 3
+        ContinuousDynamic = 2
     }
 
     [System.Flags]

@@ -26,7 +26,6 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
@@ -34,7 +33,7 @@ namespace UnityEngine
         /// <summary>True from Play until Stop, or, for a clip that does not loop, until its length has passed.</summary>
         public bool isPlaying => playing && clip != null && (loop || Elapsed < clip.length);
 
-        private float Elapsed => (Time.unscaledTime - startedAt) * Mathf.Abs(pitch);
+        private float Elapsed => Time.unscaledTime - startedAt;
 
         public void Play()
         {

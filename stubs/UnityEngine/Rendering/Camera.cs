@@ -4,19 +4,13 @@ namespace UnityEngine
     public enum CameraClearFlags
     {
         Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        SolidColor = 2
     }
 
     public enum CameraType
     {
         Game = 1,
-        SceneView = 2,
-        Preview = 4,
-        VR = 8,
-        Reflection = 16
+        SceneView = 2
     }
 
     public class Camera : Behaviour

@@ -8,9 +8,6 @@ namespace UnityEngine
         // Unity keeps ints as floats and colors as vectors; so does this store.
         private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         private readonly Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
-        private readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
-        private readonly HashSet<string> keywords = new HashSet<string>();
-        private readonly Dictionary<string, string> tags = new Dictionary<string, string>();
 
         public Material(Shader shader)
         {
@@ -25,9 +22,6 @@ namespace UnityEngine
             renderQueue = source.renderQueue;
             floats = new Dictionary<int, float>(source.floats);
             vectors = new Dictionary<int, Vector4>(source.vectors);
-            textures = new Dictionary<int, Texture>(source.textures);
-            keywords = new HashSet<string>(source.keywords);
-            tags = new Dictionary<string, string>(source.tags);
         }
 
         public Shader shader { get; set; }
@@ -54,12 +48,18 @@ namespace UnityEngine
         public Color GetColor(int nameID) => ToColor(GetVector(nameID));
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
 
-        public void SetTexture(int nameID, Texture value) => textures[nameID] = value;
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
+        // Textures, keywords and tags only change how a material draws, and nothing is drawn.
+        public void SetTexture(string name, Texture value)
+        {
+        }
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public void EnableKeyword(string keyword)
+        {
+        }
 
-        public void SetOverrideTag(string tag, string val) => tags[tag] = val;
+        public void SetOverrideTag(string tag, string val)
+        {
+        }
 
         internal static Vector4 ToVector(Color c) => new Vector4(c.r, c.g, c.b, c.a);
         internal static Color ToColor(Vector4 v) => new Color(v.x, v.y, v.z, v.w);

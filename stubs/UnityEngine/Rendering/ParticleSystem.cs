@@ -4,14 +4,11 @@ namespace UnityEngine
     public enum ParticleSystemSimulationSpace
     {
         Local = 0,
-        World = 1,
-        Custom = 2
+        World = 1
     }
 
     public enum ParticleSystemShapeType
     {
-        Sphere = 0,
-        Hemisphere = 2,
         Cone = 4,
         Box = 5
     }
@@ -20,26 +17,20 @@ namespace UnityEngine
     {
         Billboard = 0,
         Stretch = 1,
-        HorizontalBillboard = 2,
-        VerticalBillboard = 3,
-        Mesh = 4
+        HorizontalBillboard = 2
     }
 
     public enum ParticleSystemCurveMode
     {
         Constant = 0,
         Curve = 1,
-        TwoCurves = 2,
         TwoConstants = 3
     }
 
     public enum ParticleSystemGradientMode
     {
         Color = 0,
-        Gradient = 1,
-        TwoColors = 2,
-        TwoGradients = 3,
-        RandomColor = 4
+        Gradient = 1
     }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
@@ -258,12 +249,6 @@ namespace UnityEngine
                 constantMax = 0f;
                 curveMultiplier = multiplier;
                 this.curve = curve;
-            }
-
-            public float constant
-            {
-                get => constantMax;
-                set => constantMax = value;
             }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);

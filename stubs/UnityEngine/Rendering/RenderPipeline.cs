@@ -31,33 +31,23 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off = 0,
-        On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3
+        On = 1
     }
 
     public enum AmbientMode
     {
         Skybox = 0,
-        Trilight = 1,
-        Flat = 3,
-        Custom = 4
+        Flat = 3
     }
 
     public enum BlendMode
     {
-        Zero = 0,
-        One = 1,
         SrcAlpha = 5,
         OneMinusSrcAlpha = 10
     }
 
     public enum RenderQueue
     {
-        Background = 1000,
-        Geometry = 2000,
-        AlphaTest = 2450,
-        Transparent = 3000,
-        Overlay = 4000
+        Transparent = 3000
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Shader (Find, property ids, global shader values). Written from how the game's scripts call it.
+// Stand-in for the Unity engine: Shader (Find, property ids, global shader floats). Written from how the game's scripts call it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,7 +9,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
         private static readonly Dictionary<int, float> globalFloats = new Dictionary<int, float>();
-        private static readonly Dictionary<int, Vector4> globalVectors = new Dictionary<int, Vector4>();
 
         private Shader(string shaderName)
         {
@@ -41,18 +40,19 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(int nameID, float value) => globalFloats[nameID] = value;
         public static float GetGlobalFloat(int nameID) => globalFloats.TryGetValue(nameID, out float v) ? v : 0f;
-        public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
 
-        public static void SetGlobalVector(int nameID, Vector4 value) => globalVectors[nameID] = value;
-        public static Vector4 GetGlobalVector(int nameID) => globalVectors.TryGetValue(nameID, out Vector4 v) ? v : Vector4.zero;
-        public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
+        // Global vectors and colours feed only the shaders, and nothing is drawn.
+        public static void SetGlobalVector(int nameID, Vector4 value)
+        {
+        }
 
-        public static void SetGlobalColor(int nameID, Color value) => SetGlobalVector(nameID, Material.ToVector(value));
+        public static void SetGlobalColor(int nameID, Color value)
+        {
+        }
 
         internal static void ResetState()
         {
             globalFloats.Clear();
-            globalVectors.Clear();
             found.Clear();
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Texture, Texture2D (a pixel store), Sprite and their enums. Written from how the game's scripts call it.
+// Stand-in for the Unity engine: Texture, Texture2D, Sprite and their enums. Written from how the game's scripts call it.
 namespace UnityEngine
 {
     public enum TextureFormat
@@ -9,16 +9,13 @@ namespace UnityEngine
     public enum TextureWrapMode
     {
         Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3
+        Clamp = 1
     }
 
     public enum FilterMode
     {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public class Texture : Object
@@ -29,10 +26,9 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
+    // Nothing is drawn, so the pixels are not kept.
     public class Texture2D : Texture
     {
-        private readonly Color[] pixels;
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
         {
         }
@@ -41,12 +37,10 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            pixels = new Color[width * height];
         }
 
         public void SetPixel(int x, int y, Color color)
         {
-            pixels[Index(x, y)] = color;
         }
 
         public void Apply()
@@ -55,14 +49,6 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
         {
-        }
-
-        // Outside coordinates clamp to the edge, as Unity's clamp mode does.
-        private int Index(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            return y * width + x;
         }
     }
 

@@ -3,9 +3,7 @@ namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
+        ScreenSpaceOverlay = 0
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -24,8 +22,7 @@ namespace UnityEngine.UI
         public enum ScaleMode
         {
             ConstantPixelSize,
-            ScaleWithScreenSize,
-            ConstantPhysicalSize
+            ScaleWithScreenSize
         }
 
         public ScaleMode uiScaleMode = ScaleMode.ConstantPixelSize;

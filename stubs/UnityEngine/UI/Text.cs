@@ -5,27 +5,21 @@ namespace UnityEngine
     {
         UpperLeft,
         UpperCenter,
-        UpperRight,
         MiddleLeft,
         MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight
+        LowerCenter
     }
 
     public enum FontStyle
     {
         Normal,
         Bold,
-        Italic,
-        BoldAndItalic
+        Italic
     }
 
     public enum HorizontalWrapMode
     {
-        Wrap,
-        Overflow
+        Wrap
     }
 
     public enum VerticalWrapMode
@@ -37,10 +31,6 @@ namespace UnityEngine
     // A font is only its name here: nothing is drawn.
     public class Font : Object
     {
-        public Font()
-        {
-        }
-
         public Font(string name)
         {
             this.name = name;
