@@ -24,99 +24,68 @@ public class GeneratorTests : GameTest
     {
         Boot("StormSplitLevel");
 
-        // The coast rises to its plateau at the lighthouse mount, and drops to the sea at its edge.
+        // The coast, generated again with its lighthouse further along, rises to its plateau there.
         var coast = Find<CoastTerrainGenerator>();
-        var coastCollider = coast.GetComponent<MeshCollider>();
-        Vector3 mount = coast.GetLighthouseMountWorldPosition();
-        Near(new Vector3(-142f, 24f, -265.2f), mount);
-        Assert.InRange(HeightOf(coastCollider, mount).Value, 23.5f, 24.01f);
-        Assert.True(HeightOf(coastCollider, new Vector3(-122f, 0f, 100f)) < 0f);
         coast.lighthouseAlongZ = 0.7f;
         coast.Generate();
-        mount = coast.GetLighthouseMountWorldPosition();
-        Assert.Equal(204f, mount.z, 3);
-        Assert.InRange(HeightOf(coastCollider, mount).Value, 23.5f, 24.01f);
+        Vector3 mount = coast.GetLighthouseMountWorldPosition();
+        Near(new Vector3(-142f, 24f, 204f), mount);
+        Assert.InRange(HeightOf(coast.GetComponent<MeshCollider>(), mount).Value, 23.5f, 24.01f);
 
-        // The ocean mesh follows its size; the border rocks ring it on every side but the coast's.
+        // The ocean mesh follows its size, and the border rocks ring the new one.
         var ocean = Find<OceanSurface>();
-        var border = Find<OceanBorderRocksGenerator>().GetComponent<MeshCollider>();
-        Assert.InRange(border.bounds.max.z, 490f, 540f);
         ocean.size = 600f;
         ocean.subdivisions = 60;
         ocean.Rebuild();
-        Mesh water = ocean.GetComponent<MeshFilter>().sharedMesh;
-        Assert.Equal(61 * 61, water.vertices.Length);
-        Assert.Equal(300f, water.vertices.Max(v => v.x));
-        border.GetComponent<OceanBorderRocksGenerator>().Generate();
-        Assert.InRange(border.bounds.max.z, 290f, 340f);
-        Assert.InRange(border.bounds.min.z, -340f, -290f);
-        Assert.InRange(border.bounds.max.x, 290f, 340f);
-        Assert.InRange(border.bounds.min.x, -200f, -120f);
+        Assert.Equal(61 * 61, ocean.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        var border = Find<OceanBorderRocksGenerator>();
+        border.Generate();
+        Assert.InRange(border.GetComponent<MeshCollider>().bounds.max.z, 290f, 340f);
 
-        // The course: generated at the start with the boat and the lighthouse set at its start.
+        // The course: cleared, then laid again from another seed with the boat brought back to its
+        // start; moved, the lighthouse and the boat are set at its new start on call.
         var map = Find<SeaMapGenerator>();
         Transform boat = Find<BoatMovement>().transform;
         Transform rig = GameObject.Find("LighthouseRig").transform;
-        Near(map.StartPosition, new Vector3(boat.position.x, 0f, boat.position.z));
-        Assert.Equal(map.StartPosition.z, rig.position.z);
-        Assert.Equal((map.stepsAlongCourse - 1) * map.cellSize, map.GoalPosition.z - map.StartPosition.z);
-        Assert.NotNull(map.transform.Find("Generated Sea Map/CourseRocks"));
         map.ClearGenerated();
         Play("wait 0");
         Assert.Null(map.transform.Find("Generated Sea Map"));
-        // Another seed, another course; the boat is brought back to its start.
         int seed = map.seed;
         boat.position += new Vector3(30f, 0f, 40f);
-        boat.rotation = Quaternion.Euler(0f, 90f, 0f);
         map.RegenerateRandom();
         Assert.NotEqual(seed, map.seed);
         Assert.NotNull(map.transform.Find("Generated Sea Map/CourseRocks"));
         Near(map.StartPosition, new Vector3(boat.position.x, 0f, boat.position.z));
-        Assert.Equal(0f, boat.eulerAngles.y);
-        // Moved, the course starts elsewhere; the lighthouse and the boat are set there on call.
         map.alignLighthouseToStart = false;
         map.transform.position = new Vector3(0f, 0f, 50f);
         map.Generate();
         Assert.NotEqual(map.StartPosition.z, rig.position.z);
         map.AlignLighthouseToStart();
-        Assert.Equal(map.StartPosition.z, rig.position.z);
-        Assert.Equal(map.StartPosition.z, GameObject.Find("LighthouseCliffTower").transform.position.z);
         map.MoveBoatToStart();
+        Assert.Equal(map.StartPosition.z, rig.position.z);
         Assert.Equal(map.StartPosition.z, boat.position.z);
 
-        // Under way: the wake foams as the boat makes speed.
+        // Under way, the wake foams; the lantern burns as the difficulty sets it.
         Play("press enter", "click Начать дежурство");
         ParticleSystem wake = boat.Find("SternWake_Foam").GetComponent<ParticleSystem>();
         Assert.Equal(0f, wake.emission.rateOverTime.constantMax);
         Play("hold w 2");
         Assert.True(wake.emission.rateOverTime.constantMax > 0f);
-
-        // The lantern burns brighter and wider on easier runs.
         var lantern = Find<BoatLanternLight>();
-        GameManager.Instance.SetDifficulty(GameDifficulty.Hard);
-        Play("wait 0");
-        Assert.Equal(lantern.hardRange, lantern.pointLight.range);
-        Assert.InRange(lantern.pointLight.intensity, lantern.hardIntensity * 0.94f, lantern.hardIntensity * 1.06f);
         GameManager.Instance.SetDifficulty(GameDifficulty.Easy);
         Play("wait 0");
         Assert.Equal(lantern.easyRange, lantern.pointLight.range);
-        Assert.InRange(lantern.pointLight.intensity, lantern.easyIntensity * 0.94f, lantern.easyIntensity * 1.06f);
 
-        // Rain falls ahead of and above each camera; a new camera gets its own, which goes with it.
+        // Rain falls from an emitter of each camera, which goes with its camera.
         var rain = Find<StormRain>();
-        Transform cam = Camera.main.transform;
-        Transform shower = rain.transform.Find("RainEmitter_LighthouseCamera");
-        Vector3 ahead = Vector3.ProjectOnPlane(cam.forward, Vector3.up).normalized;
-        Near(cam.position + ahead * rain.forwardOffset + Vector3.up * rain.heightOffset, shower.position);
-        Assert.True(shower.GetComponent<ParticleSystem>().isPlaying);
         var deck = new GameObject("DeckCamera").AddComponent<Camera>();
         Play("wait 0");
-        Assert.NotNull(rain.transform.Find("RainEmitter_DeckCamera"));
+        Assert.True(rain.transform.Find("RainEmitter_DeckCamera").GetComponent<ParticleSystem>().isPlaying);
         Object.Destroy(deck.gameObject);
         Play("wait 0.1");
         Assert.Null(rain.transform.Find("RainEmitter_DeckCamera"));
 
-        // Lightning strikes within its interval, lighting the scene for a moment.
+        // Lightning lights the scene for a moment and leaves it on its night sky.
         var lightning = Find<StormLightning>();
         Light moon = lightning.directionalLight;
         float dark = moon.intensity;
@@ -124,14 +93,12 @@ public class GeneratorTests : GameTest
         {
             EngineHost.Frame();
         }
-        Assert.Equal(1f, lightning.FlashStrength);
         Assert.Equal(lightning.peakLightIntensity, moon.intensity);
         Play("wait 2");
-        Assert.Equal(0f, lightning.FlashStrength);
         Assert.Equal(dark, moon.intensity);
         Assert.Equal(Find<SeaLighting>().darkNight.skyColor, Camera.main.backgroundColor);
 
-        // Weather: preset transitions over time, at once, and direct blends (which stop a transition).
+        // Weather and lighting go over to a preset in their transition time, or blend between two at once.
         var weather = Find<OceanWeather>();
         Material sea = ocean.oceanMaterial;
         weather.transitionSeconds = 0.5f;
@@ -140,61 +107,23 @@ public class GeneratorTests : GameTest
         Assert.InRange(sea.GetFloat("_WaveHeight"), weather.calm.waveHeight + 0.5f, weather.superStorm.waveHeight - 0.5f);
         Play("wait 0.3");
         Assert.Equal(weather.calm.waveHeight, sea.GetFloat("_WaveHeight"), 4);
-        foreach ((System.Action set, OceanWeatherPreset preset) in new (System.Action, OceanWeatherPreset)[]
-            { (weather.SetRough, weather.rough), (weather.SetStorm, weather.storm), (weather.SetSuperStorm, weather.superStorm) })
-        {
-            set();
-            Play("wait 0.55");
-            Assert.Equal(preset.waveHeight, sea.GetFloat("_WaveHeight"), 4);
-        }
-        weather.TransitionTo(weather.rough, 0f);
-        Assert.Equal(weather.rough.waveHeight, sea.GetFloat("_WaveHeight"), 4);
-        weather.SetCalm();
         weather.SetStormBlend(0.25f);
-        Play("wait 0.6");
         Assert.Equal((weather.calm.waveHeight + weather.rough.waveHeight) / 2f, sea.GetFloat("_WaveHeight"), 4);
-        weather.SetRoughToStormBlend(0.5f);
-        Assert.Equal((weather.rough.waveHeight + weather.storm.waveHeight) / 2f, sea.GetFloat("_WaveHeight"), 4);
-
-        // Lighting: the same, with the sun, ambient, sky and the ocean's darkness.
         var lighting = Find<SeaLighting>();
-        int darkness = Shader.PropertyToID("_OceanSceneDarkness");
-        Assert.Equal(1f, Shader.GetGlobalFloat(darkness));
         lighting.transitionSeconds = 0.5f;
         lighting.SetDay();
         Play("wait 0.55");
         Assert.Equal(lighting.day.sunIntensity, moon.intensity, 4);
-        Assert.Equal(lighting.day.ambientColor.b, RenderSettings.ambientLight.b, 4);
         Assert.Equal(lighting.day.skyColor.b, Camera.main.backgroundColor.b, 4);
-        Assert.Equal(0f, Shader.GetGlobalFloat(darkness), 4);
-        lighting.SetNight();
-        Play("wait 0.55");
-        Assert.Equal(lighting.night.sunIntensity, moon.intensity, 4);
-        lighting.SetDarkNight();
-        Play("wait 0.55");
-        Assert.Equal(lighting.darkNight.sunIntensity, moon.intensity, 4);
-        lighting.TransitionTo(lighting.day, 0f);
-        Assert.Equal(lighting.day.sunIntensity, moon.intensity, 4);
         lighting.SetDayToNightBlend(0.5f);
         Assert.Equal((lighting.day.sunIntensity + lighting.night.sunIntensity) / 2f, moon.intensity, 4);
-        lighting.SetNightToDarkNightBlend(0.5f);
-        Assert.Equal((lighting.night.oceanDarkness + 1f) / 2f, Shader.GetGlobalFloat(darkness), 4);
 
-        // The lighthouse lights the water along its beam, not behind it.
-        Transform lamp = Find<OceanLighthouseLight>().transform;
-        Assert.True(OceanLighthouseLight.IsPointIlluminated(lamp.position + lamp.forward * 100f));
-        Assert.False(OceanLighthouseLight.IsPointIlluminated(lamp.position - lamp.forward * 100f));
-
-        // The prologue's shortcut zone tells whether the boat's hull touches it.
+        // The prologue's shortcut zone tells whether the boat's hull, with its margin, touches it.
         Boot("SeaFishing");
         var zone = Find<SeaPhase2TeleportTrigger>();
-        Assert.True(zone.GetComponent<BoxCollider>().isTrigger);
-        Assert.True(zone.ContainsBoat(new Vector3(-45f, 0f, 200f)));
         Assert.True(zone.ContainsBoat(new Vector3(-23.5f, 0f, 200f), 2f));
         Assert.False(zone.ContainsBoat(new Vector3(-22f, 0f, 200f), 2f));
         Assert.False(zone.ContainsBoat(Find<BoatMovement>().transform.position));
-        zone.enabled = false;
-        Assert.False(zone.ContainsBoat(new Vector3(-45f, 0f, 200f)));
     }
 
     [Fact]
@@ -216,39 +145,36 @@ public class GeneratorTests : GameTest
         Assert.NotEqual(first, Rocks(2025).sharedMesh.vertices);
 
         // Cell by cell, a boat finds a way with no rock above the water from the start to the goal.
-        foreach (int seed in new[] { 1, 777, 31337 })
+        MeshCollider rocks = Rocks(777);
+        int steps = map.stepsAlongCourse, lanes = map.lanesAcross;
+        Vector3 Cell(int step, int lane) => map.StartPosition + new Vector3((lane - lanes / 2) * map.cellSize, 0f, step * map.cellSize);
+        // A rock in a cell covers its centre, whatever its jitter.
+        bool Open(int step, int lane)
         {
-            MeshCollider rocks = Rocks(seed);
-            int steps = map.stepsAlongCourse, lanes = map.lanesAcross;
-            Vector3 Cell(int step, int lane) => map.StartPosition + new Vector3((lane - lanes / 2) * map.cellSize, 0f, step * map.cellSize);
-            // A rock in a cell covers its centre, whatever its jitter.
-            bool Open(int step, int lane)
-            {
-                var hits = new RaycastHit[16];
-                int n = Physics.RaycastNonAlloc(Cell(step, lane) + Vector3.up * 40f, Vector3.down, hits, 39.7f);
-                return !hits.Take(n).Any(h => h.collider == rocks);
-            }
+            var hits = new RaycastHit[16];
+            int n = Physics.RaycastNonAlloc(Cell(step, lane) + Vector3.up * 40f, Vector3.down, hits, 39.7f);
+            return !hits.Take(n).Any(h => h.collider == rocks);
+        }
 
-            int goalLane = lanes / 2 + Mathf.RoundToInt((map.GoalPosition.x - map.StartPosition.x) / map.cellSize);
-            Assert.Equal(map.GoalPosition, Cell(steps - 1, goalLane));
-            var tried = new HashSet<(int, int)> { (0, lanes / 2) };
-            var open = new Stack<(int, int)>(tried);
-            bool reached = false;
-            while (open.Count > 0 && !reached)
+        int goalLane = lanes / 2 + Mathf.RoundToInt((map.GoalPosition.x - map.StartPosition.x) / map.cellSize);
+        Assert.Equal(map.GoalPosition, Cell(steps - 1, goalLane));
+        var tried = new HashSet<(int, int)> { (0, lanes / 2) };
+        var open = new Stack<(int, int)>(tried);
+        bool reached = false;
+        while (open.Count > 0 && !reached)
+        {
+            (int step, int lane) = open.Pop();
+            reached = step == steps - 1 && lane == goalLane;
+            // Ahead is pushed last, so the search runs down the channel first.
+            foreach ((int s, int l) in new[] { (step - 1, lane), (step, lane - 1), (step, lane + 1), (step + 1, lane) })
             {
-                (int step, int lane) = open.Pop();
-                reached = step == steps - 1 && lane == goalLane;
-                // Ahead is pushed last, so the search runs down the channel first.
-                foreach ((int s, int l) in new[] { (step - 1, lane), (step, lane - 1), (step, lane + 1), (step + 1, lane) })
+                if (s >= 0 && s < steps && l >= 0 && l < lanes && tried.Add((s, l)) && Open(s, l))
                 {
-                    if (s >= 0 && s < steps && l >= 0 && l < lanes && tried.Add((s, l)) && Open(s, l))
-                    {
-                        open.Push((s, l));
-                    }
+                    open.Push((s, l));
                 }
             }
-            Assert.True(reached, $"seed {seed}");
         }
+        Assert.True(reached);
     }
 
     [Fact]

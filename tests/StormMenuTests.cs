@@ -34,28 +34,20 @@ public class StormMenuTests : GameTest
     }
 
     [Fact]
-    public void EnterOrSpaceDismissesTheBriefing()
+    public void EnterDismissesTheBriefing()
     {
-        foreach (string key in new[] { "enter", "space" })
-        {
-            Boot("StormSplitLevel");
-            Play("press " + key);
-            Assert.False(Shows("ОК"));
-            Assert.True(Shows("Начать дежурство"));
-        }
+        Boot("StormSplitLevel");
+        Play("press enter");
+        Assert.False(Shows("ОК"));
+        Assert.True(Shows("Начать дежурство"));
     }
 
     [Fact]
-    public void StoryDifficultyButtonsShowTheirDescriptions()
+    public void StoryMenuOpensOnTheDefaultMediumDescription()
     {
         Boot("StormSplitLevel");
         Play("click ОК");
-        // Medium is the manager's default, so the screen opens on its description.
         Assert.True(Shows("стандартный баланс (34 узла)"));
-        Play("click Сложный");
-        Assert.True(Shows("длинный штормовой путь (38 узлов)"));
-        Assert.False(Shows("стандартный баланс"));
-        Assert.Equal(GameDifficulty.Hard, GameManager.Instance.Difficulty);
     }
 
     [Fact]

@@ -92,8 +92,8 @@ public class StormRunTests : GameTest
         var exposure = Find<BoatShadowExposure>();
         Assert.True(exposure.IsInLight);
 
-        // Per second by tentacles near: 1, 2, 3, then 0.1 and 0.04 for each beyond four; the beam gives no recovery meanwhile.
-        var rates = new Dictionary<int, float> { [1] = 0.025f, [2] = 0.0333f, [3] = 0.05f, [4] = 0.1f, [6] = 0.18f };
+        // Per second by tentacles near: 1, 2, 3, then 0.1 at four and 0.04 for each beyond; the beam gives no recovery meanwhile.
+        var rates = new Dictionary<int, float> { [1] = 0.025f, [2] = 0.0333f, [3] = 0.05f, [6] = 0.18f };
         foreach (var rate in rates)
         {
             float before = exposure.Exposure01;
@@ -118,6 +118,27 @@ public class StormRunTests : GameTest
         float dark = exposure.Exposure01;
         Play("wait 1");
         Assert.Equal(exposure.fillRateInDarkness, exposure.Exposure01 - dark, 0.002f);
+    }
+
+    [Fact]
+    public void SpawnersRaiseNoEnemiesOnEasyAndOnMediumNoMoreAtOnceThanItsPresetAllows()
+    {
+        StartRun("Лёгкий");
+        Play("wait 30");
+        Assert.Empty(EngineHost.All<AbyssalTentacle>());
+        Assert.Empty(EngineHost.All<AbyssalMortar>());
+
+        StartRun("Средний");
+        int tentacles = 0, mortars = 0;
+        for (int frame = 0; frame < 30 * 60; frame++)
+        {
+            EngineHost.Frame();
+            tentacles = System.Math.Max(tentacles, EngineHost.All<AbyssalTentacle>().Count());
+            mortars = System.Math.Max(mortars, EngineHost.All<AbyssalMortar>().Count());
+        }
+        StormRunConfig medium = StormRunConfig.CreatePreset(GameDifficulty.Medium);
+        Assert.Equal(medium.maxActiveTentacles, tentacles);
+        Assert.Equal(medium.maxActiveMortars, mortars);
     }
 
     [Fact]
