@@ -196,6 +196,7 @@ public sealed class KeeperController : MonoBehaviour
         // example during a teleport.
         if (!controller || !controller.enabled || !controller.gameObject.activeInHierarchy)
         {
+            playerCamera.transform.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             return;
         }
 

@@ -219,7 +219,7 @@ public sealed class KeeperTasksManager : MonoBehaviour
         {
             if (furnace == null || furnace.LoadedLogs < furnace.maxLogs)
             {
-                return "Сначала положите дрова в печь (" + (furnace != null ? furnace.LoadedLogs : 0) + "/3)";
+                return "Сначала положите дрова в печь (" + (furnace != null ? furnace.LoadedLogs : 0) + "/" + (furnace != null ? furnace.maxLogs : 3) + ")";
             }
 
             return "Сначала разведите огонь в печи";
@@ -337,11 +337,13 @@ public sealed class KeeperTasksManager : MonoBehaviour
                 box.size = new Vector3(0.35f, 0.3f, 0.35f);
             }
 
-            Interactable ia = sceneKettle.GetComponent<Interactable>() ?? sceneKettle.AddComponent<Interactable>();
+            Interactable ia = sceneKettle.GetComponent<Interactable>();
+            if (ia == null) ia = sceneKettle.AddComponent<Interactable>();
             ia.allowActivate = true;
             ia.allowPickup = false;
 
-            kettle = sceneKettle.GetComponent<KettleInteractable>() ?? sceneKettle.AddComponent<KettleInteractable>();
+            kettle = sceneKettle.GetComponent<KettleInteractable>();
+            if (kettle == null) kettle = sceneKettle.AddComponent<KettleInteractable>();
             return;
         }
 
@@ -413,7 +415,7 @@ public sealed class KeeperTasksManager : MonoBehaviour
         // Inactive chairs are included because the chair may start disabled in the scene.
         chairRest = FindFirstObjectByType<ChairRestInteractable>(FindObjectsInactive.Include);
 
-        GameObject chair = chairRest != null ? chairRest.gameObject : GameObject.Find("Chair_new");
+        GameObject chair = chairRest != null ? chairRest.gameObject : FindObjectByNameIncludingInactive("Chair_new");
         if (chair == null)
         {
             return;

@@ -97,8 +97,17 @@ public class OceanBorderRocksGenerator : MonoBehaviour
         mesh.RecalculateNormals();
         mesh.RecalculateBounds();
 
+        // The mesh of the last Generate goes with its replacement; a mesh of another name stays.
+        Mesh oldMesh = GetComponent<MeshFilter>().sharedMesh;
         GetComponent<MeshFilter>().sharedMesh = mesh;
         GetComponent<MeshCollider>().sharedMesh = mesh;
+        if (oldMesh != null && oldMesh.name == mesh.name)
+        {
+            if (Application.isPlaying)
+                Destroy(oldMesh);
+            else
+                DestroyImmediate(oldMesh);
+        }
 
         MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
         if (rockMaterial != null)

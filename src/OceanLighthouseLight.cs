@@ -37,7 +37,11 @@ public class OceanLighthouseLight : MonoBehaviour
         UpdateBeam();
     }
 
-    void LateUpdate() => UpdateBeam();
+    // Only the active instance publishes, so the shader and the queries below see the same beam.
+    void LateUpdate()
+    {
+        if (activeInstance == this) UpdateBeam();
+    }
 
     /// <summary>Spot angle of the active beam, in degrees (30° if none is active).</summary>
     public static float CurrentSpotAngle =>
@@ -104,8 +108,9 @@ public class OceanLighthouseLight : MonoBehaviour
 
     void OnDisable()
     {
-        // Another instance that became active later keeps its slot.
-        if (activeInstance == this) activeInstance = null;
+        // Another instance that became active later keeps its slot and its published beam.
+        if (activeInstance != this) return;
+        activeInstance = null;
         // Disabling the beam also disables its water response.
         Shader.SetGlobalVector(ParamsId, Vector4.zero);
     }

@@ -802,7 +802,8 @@ public class SeaFishingPrologue : MonoBehaviour
         var found = boat.GetComponentInChildren<BoatLanternLight>(true);
         if (found != null)
         {
-            if (found.pointLight == null) found.pointLight = found.GetComponent<Light>() ?? found.GetComponentInChildren<Light>(true);
+            if (found.pointLight == null) found.pointLight = found.GetComponent<Light>();
+            if (found.pointLight == null) found.pointLight = found.GetComponentInChildren<Light>(true);
             return found;
         }
 
@@ -821,7 +822,8 @@ public class SeaFishingPrologue : MonoBehaviour
 
         if (anyLight != null)
         {
-            var tag = anyLight.GetComponent<BoatLanternLight>() ?? anyLight.gameObject.AddComponent<BoatLanternLight>();
+            var tag = anyLight.GetComponent<BoatLanternLight>();
+            if (tag == null) tag = anyLight.gameObject.AddComponent<BoatLanternLight>();
             tag.pointLight = anyLight;
             return tag;
         }

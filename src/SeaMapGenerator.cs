@@ -517,7 +517,10 @@ public class SeaMapGenerator : MonoBehaviour
         orb.transform.localPosition = localPos;
         orb.transform.localScale = Vector3.one * size;
         // The orb has no collider, so the boat never hits it.
-        UnityEngine.Object.Destroy(orb.GetComponent<Collider>());
+        if (Application.isPlaying)
+            UnityEngine.Object.Destroy(orb.GetComponent<Collider>());
+        else
+            UnityEngine.Object.DestroyImmediate(orb.GetComponent<Collider>());
 
         // If neither shader exists the orb keeps the primitive's default material but still gets
         // its light.

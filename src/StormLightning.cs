@@ -29,6 +29,7 @@ public class StormLightning : MonoBehaviour
     private float baseLightIntensity;
     private bool baseLightEnabled;
     private Color baseFogColor;
+    private Color[] baseCameraColors;
     private float baseOceanDarkness;
     private bool hasCapturedBase;
 
@@ -57,6 +58,12 @@ public class StormLightning : MonoBehaviour
         // Cameras are collected once. Cameras created later never get the flash background.
         sceneCameras = FindObjectsByType<Camera>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         CaptureBaseState();
+    }
+
+    // Started on every enable, so the strikes resume after the object or the component is
+    // switched back on; OnDisable stops them.
+    void OnEnable()
+    {
         StartCoroutine(LightningLoop());
     }
 
@@ -70,6 +77,11 @@ public class StormLightning : MonoBehaviour
         }
 
         baseFogColor = RenderSettings.fogColor;
+        baseCameraColors = new Color[sceneCameras.Length];
+        for (int i = 0; i < sceneCameras.Length; i++)
+        {
+            if (sceneCameras[i] != null) baseCameraColors[i] = sceneCameras[i].backgroundColor;
+        }
         baseOceanDarkness = Shader.GetGlobalFloat(DarknessId);
         hasCapturedBase = true;
     }
@@ -158,7 +170,7 @@ public class StormLightning : MonoBehaviour
             for (int i = 0; i < sceneCameras.Length; i++)
             {
                 if (sceneCameras[i] != null && sceneCameras[i].clearFlags == CameraClearFlags.SolidColor)
-                    sceneCameras[i].backgroundColor = sky;
+                    sceneCameras[i].backgroundColor = Color.Lerp(baseCameraColors[i], flashSkyColor, flashStrength);
             }
         }
 
@@ -172,5 +184,6 @@ public class StormLightning : MonoBehaviour
         // This restores light, fog and darkness if the component is disabled mid-flash.
         if (hasCapturedBase && flashStrength > 0f)
             ApplyFlash(0f);
+        StopAllCoroutines();
     }
 }

@@ -89,6 +89,16 @@ public class GeneratorTests : GameTest
         var lightning = Find<StormLightning>();
         Light moon = lightning.directionalLight;
         float dark = moon.intensity;
+        // Switched off, it strikes no more; once its object is back on, it strikes again.
+        lightning.enabled = false;
+        for (int frame = 0; frame < 16 * 60; frame++)
+        {
+            EngineHost.Frame();
+            Assert.Equal(0f, lightning.FlashStrength);
+        }
+        lightning.enabled = true;
+        lightning.gameObject.SetActive(false);
+        lightning.gameObject.SetActive(true);
         for (int frame = 0; frame < 16 * 60 && lightning.FlashStrength < 1f; frame++)
         {
             EngineHost.Frame();

@@ -92,6 +92,11 @@ namespace UnityEngine
                 routine.finished = true;
             }
         }
+
+        public void StopAllCoroutines()
+        {
+            EngineHost.StopCoroutines(this);
+        }
     }
 
     public class ScriptableObject : Object
