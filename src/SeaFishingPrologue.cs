@@ -198,8 +198,8 @@ public class SeaFishingPrologue : MonoBehaviour
             }
         }
 
-        UnityEngine.Cursor.lockState = CursorLockMode.Locked;
-        UnityEngine.Cursor.visible = false;
+        Cursor.lockState = CursorLockMode.Locked;
+        Cursor.visible = false;
 
         oceanWeather = FindFirstObjectByType<OceanWeather>();
         seaLighting = FindFirstObjectByType<SeaLighting>();
@@ -323,8 +323,8 @@ public class SeaFishingPrologue : MonoBehaviour
                 coastLighthousePos = new Vector3(anchor.transform.position.x, 0f, anchor.transform.position.z);
             }
 
-            var tr = anchor.transform.Find("CoastReturnTrigger");
-            if (tr != null) coastTriggerPos = new Vector3(tr.position.x, 0f, tr.position.z);
+            var returnTrigger = anchor.transform.Find("CoastReturnTrigger");
+            if (returnTrigger != null) coastTriggerPos = new Vector3(returnTrigger.position.x, 0f, returnTrigger.position.z);
             else
             {
                 var away = (boat != null ? boat.position : Vector3.zero) - coastLighthousePos;
@@ -343,21 +343,21 @@ public class SeaFishingPrologue : MonoBehaviour
         // DistantCoastAnchor is absent.
         if (distantBeamLight == null)
         {
-            var template = new GameObject("DistantLighthouseFallback");
-            template.transform.position = new Vector3(0f, 22f, coastLighthouseZ);
-            distantBeamPivot = template.transform;
-            var lightOb = new GameObject("LighthouseBeamSpot");
-            lightOb.transform.SetParent(distantBeamPivot, false);
+            var fallbackLighthouse = new GameObject("DistantLighthouseFallback");
+            fallbackLighthouse.transform.position = new Vector3(0f, 22f, coastLighthouseZ);
+            distantBeamPivot = fallbackLighthouse.transform;
+            var lightObj = new GameObject("LighthouseBeamSpot");
+            lightObj.transform.SetParent(distantBeamPivot, false);
             // Yaw 180 aims the spot toward −Z, back toward the start, tilted 11° down onto the
             // water.
-            lightOb.transform.localRotation = Quaternion.Euler(11f, 180f, 0f);
-            distantBeamLight = lightOb.AddComponent<Light>();
+            lightObj.transform.localRotation = Quaternion.Euler(11f, 180f, 0f);
+            distantBeamLight = lightObj.AddComponent<Light>();
             distantBeamLight.type = LightType.Spot;
             distantBeamLight.color = new Color(1f, 0.86f, 0.55f);
             distantBeamLight.intensity = 160000f;
             distantBeamLight.range = 950f;
             distantBeamLight.spotAngle = 32f;
-            distantOceanLight = lightOb.AddComponent<OceanLighthouseLight>();
+            distantOceanLight = lightObj.AddComponent<OceanLighthouseLight>();
             distantOceanLight.waterBrightness = 3.2f;
             distantOceanLight.referenceLightIntensity = 120000f;
         }
@@ -381,18 +381,18 @@ public class SeaFishingPrologue : MonoBehaviour
         {
             // The cursor is only written when its state differs. Outside the modal it is locked
             // only while the window has focus.
-            if (UnityEngine.Cursor.lockState != CursorLockMode.None || !UnityEngine.Cursor.visible)
+            if (Cursor.lockState != CursorLockMode.None || !Cursor.visible)
             {
-                UnityEngine.Cursor.lockState = CursorLockMode.None;
-                UnityEngine.Cursor.visible = true;
+                Cursor.lockState = CursorLockMode.None;
+                Cursor.visible = true;
             }
         }
         else if (Application.isFocused)
         {
-            if (UnityEngine.Cursor.lockState != CursorLockMode.Locked || UnityEngine.Cursor.visible)
+            if (Cursor.lockState != CursorLockMode.Locked || Cursor.visible)
             {
-                UnityEngine.Cursor.lockState = CursorLockMode.Locked;
-                UnityEngine.Cursor.visible = false;
+                Cursor.lockState = CursorLockMode.Locked;
+                Cursor.visible = false;
             }
         }
 
@@ -493,8 +493,8 @@ public class SeaFishingPrologue : MonoBehaviour
             phase = Phase.IntroModal;
             if (introModalRoot != null) introModalRoot.SetActive(true);
             // The cursor is freed so the OK button can be clicked.
-            UnityEngine.Cursor.lockState = CursorLockMode.None;
-            UnityEngine.Cursor.visible = true;
+            Cursor.lockState = CursorLockMode.None;
+            Cursor.visible = true;
         }
     }
 
@@ -524,8 +524,8 @@ public class SeaFishingPrologue : MonoBehaviour
         }
 
         phase = Phase.VoyageToPhase2;
-        UnityEngine.Cursor.lockState = CursorLockMode.Locked;
-        UnityEngine.Cursor.visible = false;
+        Cursor.lockState = CursorLockMode.Locked;
+        Cursor.visible = false;
     }
 
     // --------------------------------------------------------------
@@ -539,18 +539,18 @@ public class SeaFishingPrologue : MonoBehaviour
         {
             for (int i = 0; i < phase2RedirectTriggers.Length; i++)
             {
-                var tr = phase2RedirectTriggers[i];
+                var trigger = phase2RedirectTriggers[i];
                 // Entering any redirect trigger starts the timeskip at once, even below the 20%
                 // skip threshold.
-                if (tr != null && tr.ContainsBoat(boat.position, 2.2f)) { BeginSkipTimeskip(); return; }
+                if (trigger != null && trigger.ContainsBoat(boat.position, 2.2f)) { BeginSkipTimeskip(); return; }
             }
         }
 
-        float d2 = HorizontalDistance(boat.position, phase2Pos);
+        float distToPhase2 = HorizontalDistance(boat.position, phase2Pos);
         // Progress is 0 at the start distance and 1 at the arrival radius. With a start distance
         // of 500 and a radius of 38, a boat 269 units away gives 1 − 231 / 462 = 0.5. Sailing
         // farther out than the start clamps it to 0.
-        float raw = Mathf.Clamp01(1f - (d2 - phase2ArrivalRadius)
+        float raw = Mathf.Clamp01(1f - (distToPhase2 - phase2ArrivalRadius)
                                / Mathf.Max(1f, startToPhase2Distance - phase2ArrivalRadius));
         // Progress only ever rises, so turning back never brings the day back or dims the lights.
         maxPhase2Progress = Mathf.Max(maxPhase2Progress, raw);
@@ -612,17 +612,17 @@ public class SeaFishingPrologue : MonoBehaviour
         }
         if (lighthouseActive)
         {
-            // The beam ramps over the progress left after activation. At t = 0.675, bT is 0.5,
+            // The beam ramps over the progress left after activation. At t = 0.675, beamT is 0.5,
             // which gives intensity 110000 and water brightness 1.8.
-            float bT = Mathf.Clamp01((t - 0.35f) / 0.65f);
-            if (distantBeamLight != null) distantBeamLight.intensity = Mathf.Lerp(60000f, 160000f, bT);
-            if (distantOceanLight != null) distantOceanLight.waterBrightness = Mathf.Lerp(1.2f, 2.4f, bT);
+            float beamT = Mathf.Clamp01((t - 0.35f) / 0.65f);
+            if (distantBeamLight != null) distantBeamLight.intensity = Mathf.Lerp(60000f, 160000f, beamT);
+            if (distantOceanLight != null) distantOceanLight.waterBrightness = Mathf.Lerp(1.2f, 2.4f, beamT);
         }
 
         if (t >= 0.50f && !boatLanternIgnited) IgniteBoatLantern();
 
         // Добрёл до 3-го этапа естественно, без поджатых Enter
-        if (d2 <= phase2ArrivalRadius || t >= 0.995f) EnterStormApproach(false);
+        if (distToPhase2 <= phase2ArrivalRadius || t >= 0.995f) EnterStormApproach(false);
     }
 
     private void BeginSkipTimeskip()
@@ -727,7 +727,7 @@ public class SeaFishingPrologue : MonoBehaviour
         if (GameMusicPlayer.Instance != null) GameMusicPlayer.Instance.CrossfadeToOpenSeaDark(fromTimeskip ? 1.5f : 4f);
 
         // The flag keeps the reef from spawning a second time if the storm stage is entered again.
-        if (stormStageSpawned == false)
+        if (!stormStageSpawned)
         {
             stormStageSpawned = true;
             if (spawnCoastalRocks) SpawnCoastalReefObstacles();
@@ -742,27 +742,27 @@ public class SeaFishingPrologue : MonoBehaviour
     {
         if (boat == null) return;
 
-        float dC = HorizontalDistance(boat.position, coastTriggerPos);
+        float distToTrigger = HorizontalDistance(boat.position, coastTriggerPos);
         float denom = Mathf.Max(1f, phase2ToTriggerDistance - triggerRadius);
         // Storm progress runs between the phase-2 point and the edge of the trigger radius. With a
         // distance of 400 and a radius of 42, a boat 221 units out gives 1 − 179 / 358 = 0.5. That
         // sets fog density to 0.0052 and beam intensity to 260000.
-        float raw = Mathf.Clamp01(1f - (dC - triggerRadius) / denom);
+        float raw = Mathf.Clamp01(1f - (distToTrigger - triggerRadius) / denom);
         // This also only rises, so the night only deepens.
         maxStormProgress = Mathf.Max(maxStormProgress, raw);
-        float s = maxStormProgress;
+        float stormT = maxStormProgress;
 
         // Set again every frame, so the storm stays at full strength for the whole stage.
         if (oceanWeather != null) oceanWeather.SetRoughToStormBlend(1f);
-        if (seaLighting != null) seaLighting.SetNightToDarkNightBlend(s);
+        if (seaLighting != null) seaLighting.SetNightToDarkNightBlend(stormT);
 
-        RenderSettings.fogColor   = Color.Lerp(NightFogColor, DarkFogColor, s);
-        RenderSettings.fogDensity = Mathf.Lerp(0.0032f, 0.0072f, s);
+        RenderSettings.fogColor   = Color.Lerp(NightFogColor, DarkFogColor, stormT);
+        RenderSettings.fogDensity = Mathf.Lerp(0.0032f, 0.0072f, stormT);
 
-        if (distantBeamLight != null) distantBeamLight.intensity = Mathf.Lerp(160000f, 360000f, s);
-        if (distantOceanLight != null) distantOceanLight.waterBrightness = Mathf.Lerp(2.4f, 4.2f, s);
+        if (distantBeamLight != null) distantBeamLight.intensity = Mathf.Lerp(160000f, 360000f, stormT);
+        if (distantOceanLight != null) distantOceanLight.waterBrightness = Mathf.Lerp(2.4f, 4.2f, stormT);
 
-        if (dC <= triggerRadius)
+        if (distToTrigger <= triggerRadius)
         {
             phase = Phase.FadingOut;
             fadeTimer = 0f;
@@ -776,11 +776,7 @@ public class SeaFishingPrologue : MonoBehaviour
         fadeTimer += Time.deltaTime;
         float a = Mathf.Clamp01(fadeTimer / fadeDuration);
         if (fadeOverlay != null) fadeOverlay.color = new Color(0.01f, 0.015f, 0.025f, a);
-        if (fadeCaptionText != null)
-        {
-            float tA = Mathf.Clamp01((a - 0.35f) / 0.5f);
-            fadeCaptionText.color = new Color(0.93f, 0.87f, 0.74f, tA);
-        }
+        if (fadeCaptionText != null) fadeCaptionText.color = new Color(0.93f, 0.87f, 0.74f, Mathf.Clamp01((a - 0.35f) / 0.5f));
         // The scene loads 1.2 s after the screen goes fully black; with the 2.6 s default that is
         // 3.8 s after reaching the trigger. The caption fades in between a = 0.35 and a = 0.85,
         // about 0.9 s to 2.2 s in.
@@ -808,24 +804,24 @@ public class SeaFishingPrologue : MonoBehaviour
         }
 
         Light anyLight = null;
-        foreach (var l in boat.GetComponentsInChildren<Light>(true))
+        foreach (var candidate in boat.GetComponentsInChildren<Light>(true))
         {
             // A light whose parent's name contains "lantern" wins. Otherwise the first light found
             // is used.
-            if (l.transform.parent != null && l.transform.parent.name.IndexOf("lantern", System.StringComparison.OrdinalIgnoreCase) >= 0)
+            if (candidate.transform.parent != null && candidate.transform.parent.name.IndexOf("lantern", System.StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                anyLight = l;
+                anyLight = candidate;
                 break;
             }
-            anyLight ??= l;
+            anyLight ??= candidate;
         }
 
         if (anyLight != null)
         {
-            var tag = anyLight.GetComponent<BoatLanternLight>();
-            if (tag == null) tag = anyLight.gameObject.AddComponent<BoatLanternLight>();
-            tag.pointLight = anyLight;
-            return tag;
+            var lantern = anyLight.GetComponent<BoatLanternLight>();
+            if (lantern == null) lantern = anyLight.gameObject.AddComponent<BoatLanternLight>();
+            lantern.pointLight = anyLight;
+            return lantern;
         }
 
         return null;
@@ -843,10 +839,10 @@ public class SeaFishingPrologue : MonoBehaviour
             var lanternObj = new GameObject("BoatLantern");
             lanternObj.transform.SetParent(boat, false);
             lanternObj.transform.localPosition = new Vector3(0f, 3.2f, 1.5f);
-            var l = lanternObj.AddComponent<Light>();
-            l.type = LightType.Point;
+            var lanternLight = lanternObj.AddComponent<Light>();
+            lanternLight.type = LightType.Point;
             boatLantern = lanternObj.AddComponent<BoatLanternLight>();
-            boatLantern.pointLight = l;
+            boatLantern.pointLight = lanternLight;
         }
         // Фиксированная яркость (без завязки на сложность)
         boatLantern.hardRange = boatLantern.easyRange;
@@ -886,14 +882,14 @@ public class SeaFishingPrologue : MonoBehaviour
             // Rocks are spaced evenly from 40 units before the trigger back to coastalReefLength.
             // With 12 rocks and a length of 240, the first sits 48.3 units back and the last
             // 231.7.
-            float distT = Mathf.Lerp(40f, coastalReefLength, (i + 0.5f) / coastalRockCount);
-            float lateral = Mathf.Sin(distT * 0.028f) * 18f;
-            float side1 = (i % 2 == 0) ? 1f : -1f;
+            float backDist = Mathf.Lerp(40f, coastalReefLength, (i + 0.5f) / coastalRockCount);
+            float lateral = Mathf.Sin(backDist * 0.028f) * 18f;
+            float sideSign = (i % 2 == 0) ? 1f : -1f;
             // Rocks alternate sides of a centreline that wanders ±18 units. Each base point lies
             // safeCorridorHalfWidth from that line plus up to half the reef width: 22 to 77 units
             // with the defaults.
-            float lateralPos = lateral + side1 * (safeCorridorHalfWidth + (float)rng.NextDouble() * (coastalReefWidth * 0.5f));
-            Vector3 basePos = coastTriggerPos - fwd * distT + side * lateralPos;
+            float lateralPos = lateral + sideSign * (safeCorridorHalfWidth + (float)rng.NextDouble() * (coastalReefWidth * 0.5f));
+            Vector3 basePos = coastTriggerPos - fwd * backDist + side * lateralPos;
             basePos.y = -0.8f;
 
             float baseR = 5.8f + (float)rng.NextDouble() * 3.2f;
@@ -1003,23 +999,23 @@ public class SeaFishingPrologue : MonoBehaviour
 
         // Подсказка пропуска — в правом верхнем углу, подальше от компаса
         skipHintRoot = CreatePanel("SkipHint", canvasObj.transform, new Color(0.08f, 0.09f, 0.11f, 0.62f));
-        var shRt = skipHintRoot.GetComponent<RectTransform>();
-        shRt.anchorMin = new Vector2(1f, 1f); shRt.anchorMax = new Vector2(1f, 1f);
-        shRt.pivot = new Vector2(1f, 1f);
-        shRt.anchoredPosition = new Vector2(-26f, -26f);
-        shRt.sizeDelta = new Vector2(410f, 52f);
+        var skipHintRt = skipHintRoot.GetComponent<RectTransform>();
+        skipHintRt.anchorMin = new Vector2(1f, 1f); skipHintRt.anchorMax = new Vector2(1f, 1f);
+        skipHintRt.pivot = new Vector2(1f, 1f);
+        skipHintRt.anchoredPosition = new Vector2(-26f, -26f);
+        skipHintRt.sizeDelta = new Vector2(410f, 52f);
         skipHintText = CreateText("SkipHintText", skipHintRoot.transform, "Удерживайте [Enter], чтобы пропустить плавание",
             17, new Color(0.94f, 0.9f, 0.8f, 0.95f), TextAnchor.MiddleCenter);
-        var shTxtRt = skipHintText.GetComponent<RectTransform>();
-        shTxtRt.anchorMin = Vector2.zero; shTxtRt.anchorMax = Vector2.one;
-        shTxtRt.offsetMin = new Vector2(10f, 8f); shTxtRt.offsetMax = new Vector2(-10f, -4f);
+        var skipHintTextRt = skipHintText.GetComponent<RectTransform>();
+        skipHintTextRt.anchorMin = Vector2.zero; skipHintTextRt.anchorMax = Vector2.one;
+        skipHintTextRt.offsetMin = new Vector2(10f, 8f); skipHintTextRt.offsetMax = new Vector2(-10f, -4f);
 
         var skipFillBg = CreatePanel("SkipProgressBg", skipHintRoot.transform, new Color(1f, 1f, 1f, 0.15f));
-        var skfbRt = skipFillBg.GetComponent<RectTransform>();
-        skfbRt.anchorMin = new Vector2(0f, 0f); skfbRt.anchorMax = new Vector2(1f, 0f);
-        skfbRt.pivot = new Vector2(0.5f, 0f);
-        skfbRt.anchoredPosition = Vector2.zero;
-        skfbRt.sizeDelta = new Vector2(0f, 4f);
+        var skipFillBgRt = skipFillBg.GetComponent<RectTransform>();
+        skipFillBgRt.anchorMin = new Vector2(0f, 0f); skipFillBgRt.anchorMax = new Vector2(1f, 0f);
+        skipFillBgRt.pivot = new Vector2(0.5f, 0f);
+        skipFillBgRt.anchoredPosition = Vector2.zero;
+        skipFillBgRt.sizeDelta = new Vector2(0f, 4f);
         var skipFill = CreatePanel("SkipProgressFill", skipFillBg.transform, new Color(0.95f, 0.82f, 0.45f, 0.95f));
         skipFillRt = skipFill.GetComponent<RectTransform>();
         skipFillRt.anchorMin = Vector2.zero; skipFillRt.anchorMax = new Vector2(0f, 1f);
@@ -1028,9 +1024,9 @@ public class SeaFishingPrologue : MonoBehaviour
         // Оверлей затемнения
         var overlay = CreatePanel("FadeOverlay", canvasObj.transform, new Color(0f, 0f, 0f, 0f));
         // Created after the compass and the hint, so it darkens them too.
-        var oRt = overlay.GetComponent<RectTransform>();
-        oRt.anchorMin = Vector2.zero; oRt.anchorMax = Vector2.one;
-        oRt.offsetMin = Vector2.zero; oRt.offsetMax = Vector2.zero;
+        var overlayRt = overlay.GetComponent<RectTransform>();
+        overlayRt.anchorMin = Vector2.zero; overlayRt.anchorMax = Vector2.one;
+        overlayRt.offsetMin = Vector2.zero; overlayRt.offsetMax = Vector2.zero;
         fadeOverlay = overlay.GetComponent<Image>();
         // The overlay covers the whole screen, so it is kept from taking pointer input.
         fadeOverlay.raycastTarget = false;
@@ -1099,20 +1095,20 @@ public class SeaFishingPrologue : MonoBehaviour
         tex.filterMode = FilterMode.Point;
         // The texture centre is 15.5, the rim's outer radius 15 and its inner radius 12.9. Ticks
         // fall in a 3.2-pixel band inside the rim, and a 1.8-pixel hub is drawn in the middle.
-        float c = (sz - 1f) * 0.5f;
-        float radOut = c - 0.5f;
+        float centre = (sz - 1f) * 0.5f;
+        float radOut = centre - 0.5f;
         float radIn = radOut - 2.1f;
         Color transp = new Color(0f, 0f, 0f, 0f);
         Color fillCol = new Color(0.07f, 0.09f, 0.12f, 0.88f);
         Color rimCol = new Color(0.76f, 0.62f, 0.36f, 1f);
-        Color tickCol = new Color(0.95f, 0.86f, 0.64f, 1f);
-        Color tickCol2 = new Color(0.65f, 0.62f, 0.52f, 0.85f);
+        Color majorTickCol = new Color(0.95f, 0.86f, 0.64f, 1f);
+        Color minorTickCol = new Color(0.65f, 0.62f, 0.52f, 0.85f);
 
         for (int y = 0; y < sz; y++)
         {
             for (int x = 0; x < sz; x++)
             {
-                float dx = x - c, dy = y - c;
+                float dx = x - centre, dy = y - centre;
                 float d = Mathf.Sqrt(dx * dx + dy * dy);
                 if (d > radOut) { tex.SetPixel(x, y, transp); continue; }
                 Color pix = (d >= radIn) ? rimCol : fillCol;
@@ -1123,8 +1119,8 @@ public class SeaFishingPrologue : MonoBehaviour
                     if (ang < 0f) ang += 360f;
                     float nearest90 = Mathf.Abs(Mathf.DeltaAngle(ang, Mathf.Round(ang / 90f) * 90f));
                     float nearest45 = Mathf.Abs(Mathf.DeltaAngle(ang, Mathf.Round(ang / 45f) * 45f));
-                    if (nearest90 < 6f) pix = tickCol;
-                    else if (nearest45 < 5f && d >= radIn - 2f) pix = tickCol2;
+                    if (nearest90 < 6f) pix = majorTickCol;
+                    else if (nearest45 < 5f && d >= radIn - 2f) pix = minorTickCol;
                 }
                 if (d <= 1.8f) pix = rimCol;
 
@@ -1142,7 +1138,7 @@ public class SeaFishingPrologue : MonoBehaviour
         tex.wrapMode = TextureWrapMode.Clamp;
         tex.filterMode = FilterMode.Point;
         float hw = (w - 1f) * 0.5f;
-        float asTip = (h - 1f) * 0.5f;
+        float centreY = (h - 1f) * 0.5f;
         Color transp = new Color(0f, 0f, 0f, 0f);
         Color gold = new Color(1f, 0.85f, 0.42f, 1f);
         Color ironSteel = new Color(0.45f, 0.5f, 0.56f, 0.92f);
@@ -1151,7 +1147,7 @@ public class SeaFishingPrologue : MonoBehaviour
             // yN runs from −1 at the bottom row to 1 at the top. The width peaks in the middle and
             // narrows linearly, making a diamond. Its top half is gold and is the end that points
             // at the lighthouse.
-            float yN = (y - asTip) / asTip;
+            float yN = (y - centreY) / centreY;
             float halfW = (1f - Mathf.Abs(yN)) * (hw - 0.5f);
             for (int x = 0; x < w; x++)
             {
@@ -1166,27 +1162,27 @@ public class SeaFishingPrologue : MonoBehaviour
     private void BuildIntroModal(Transform canvasParent)
     {
         introModalRoot = CreatePanel("IntroModalBackdrop", canvasParent, new Color(0.02f, 0.025f, 0.035f, 0.55f));
-        var bdRt = introModalRoot.GetComponent<RectTransform>();
-        bdRt.anchorMin = Vector2.zero; bdRt.anchorMax = Vector2.one;
-        bdRt.offsetMin = Vector2.zero; bdRt.offsetMax = Vector2.zero;
+        var backdropRt = introModalRoot.GetComponent<RectTransform>();
+        backdropRt.anchorMin = Vector2.zero; backdropRt.anchorMax = Vector2.one;
+        backdropRt.offsetMin = Vector2.zero; backdropRt.offsetMax = Vector2.zero;
 
         var frame = CreatePanel("ModalFrame", introModalRoot.transform, new Color(0.2f, 0.14f, 0.1f, 0.98f));
-        var fRt = frame.GetComponent<RectTransform>();
-        fRt.anchorMin = new Vector2(0.5f, 0.5f); fRt.anchorMax = new Vector2(0.5f, 0.5f);
-        fRt.sizeDelta = new Vector2(620f, 340f);
+        var frameRt = frame.GetComponent<RectTransform>();
+        frameRt.anchorMin = new Vector2(0.5f, 0.5f); frameRt.anchorMax = new Vector2(0.5f, 0.5f);
+        frameRt.sizeDelta = new Vector2(620f, 340f);
 
         var paper = CreatePanel("ModalPaper", frame.transform, new Color(0.92f, 0.87f, 0.76f, 1f));
-        var pRt = paper.GetComponent<RectTransform>();
-        pRt.anchorMin = Vector2.zero; pRt.anchorMax = Vector2.one;
-        pRt.offsetMin = new Vector2(12f, 12f); pRt.offsetMax = new Vector2(-12f, -12f);
+        var paperRt = paper.GetComponent<RectTransform>();
+        paperRt.anchorMin = Vector2.zero; paperRt.anchorMax = Vector2.one;
+        paperRt.offsetMin = new Vector2(12f, 12f); paperRt.offsetMax = new Vector2(-12f, -12f);
 
         var title = CreateText("ModalTitle", paper.transform, "ОТКРЫТОЕ МОРЕ", 30, new Color(0.16f, 0.11f, 0.08f, 1f), TextAnchor.UpperCenter);
         title.fontStyle = FontStyle.Bold;
-        var tRt = title.GetComponent<RectTransform>();
-        tRt.anchorMin = new Vector2(0f, 1f); tRt.anchorMax = new Vector2(1f, 1f);
-        tRt.pivot = new Vector2(0.5f, 1f);
-        tRt.anchoredPosition = new Vector2(0f, -24f);
-        tRt.sizeDelta = new Vector2(-40f, 44f);
+        var titleRt = title.GetComponent<RectTransform>();
+        titleRt.anchorMin = new Vector2(0f, 1f); titleRt.anchorMax = new Vector2(1f, 1f);
+        titleRt.pivot = new Vector2(0.5f, 1f);
+        titleRt.anchoredPosition = new Vector2(0f, -24f);
+        titleRt.sizeDelta = new Vector2(-40f, 44f);
 
         var body = CreateText("ModalBody", paper.transform,
             "<b>Управление судном:</b>\n" +
@@ -1195,9 +1191,9 @@ public class SeaFishingPrologue : MonoBehaviour
             "• <b>Esc</b> — меню паузы и журнал\n\n" +
             "Доплывите до далёкого маяка.",
             21, new Color(0.2f, 0.15f, 0.1f, 1f), TextAnchor.UpperLeft);
-        var bRt = body.GetComponent<RectTransform>();
-        bRt.anchorMin = new Vector2(0f, 0f); bRt.anchorMax = new Vector2(1f, 1f);
-        bRt.offsetMin = new Vector2(34f, 88f); bRt.offsetMax = new Vector2(-34f, -80f); // отступ снизу оставляет место под кнопку ОК
+        var bodyRt = body.GetComponent<RectTransform>();
+        bodyRt.anchorMin = new Vector2(0f, 0f); bodyRt.anchorMax = new Vector2(1f, 1f);
+        bodyRt.offsetMin = new Vector2(34f, 88f); bodyRt.offsetMax = new Vector2(-34f, -80f); // отступ снизу оставляет место под кнопку ОК
 
         // Кнопка ОК
         var okGo = CreatePanel("OkButton", paper.transform, new Color(0.54f, 0.35f, 0.17f, 1f));
