@@ -359,10 +359,10 @@ public class AbyssalTentacle : MonoBehaviour
         float burnRatio = 1f - Mathf.Clamp01(currentHp / maxHp);
         SetMatColor(bodyMat, Color.Lerp(baseColor, burnColor, Mathf.Max(hitFlash, burnRatio * 0.65f)));
 
-        float sway = inBurn ? 9.5f : (isGrabbing ? 3.8f : 2.4f);
-        float amp = inBurn ? 16f : (isGrabbing ? 13f : 11f);
+        float swaySpeed = inBurn ? 9.5f : (isGrabbing ? 3.8f : 2.4f);
+        float swayAmp = inBurn ? 16f : (isGrabbing ? 13f : 11f);
         float lean = isGrabbing ? 14f : 0f;
-        AnimateSway(sway, amp, lean);
+        AnimateSway(swaySpeed, swayAmp, lean);
     }
 
     private void FaceBoat(float leanAngle)
@@ -417,9 +417,9 @@ public class AbyssalTentacle : MonoBehaviour
             // Influence rises from 0.45 at the root to just under 1.45 at the tip, so the tip
             // sways hardest.
             float influence = 0.45f + (float)i / segments.Length;
-            float sideSway = Mathf.Sin(time - i * 0.55f) * ampDeg * influence + forwardLeanPerSeg * 0.45f;
-            float upDownSway = Mathf.Cos(time * 0.85f - i * 0.45f) * ampDeg * 0.7f * influence;
-            segments[i].localRotation = Quaternion.Euler(sideSway, 0f, upDownSway);
+            float pitchSway = Mathf.Sin(time - i * 0.55f) * ampDeg * influence + forwardLeanPerSeg * 0.45f;
+            float rollSway = Mathf.Cos(time * 0.85f - i * 0.45f) * ampDeg * 0.7f * influence;
+            segments[i].localRotation = Quaternion.Euler(pitchSway, 0f, rollSway);
         }
     }
 
@@ -577,11 +577,11 @@ public class AbyssalTentacleSpawner : MonoBehaviour
 
             GameObject go = new GameObject($"AbyssalDeathTentacle_{i}");
             go.transform.position = spawnPos;
-            AbyssalTentacle t = go.AddComponent<AbyssalTentacle>();
-            t.Initialize(boat, boatExposure);
+            AbyssalTentacle tentacle = go.AddComponent<AbyssalTentacle>();
+            tentacle.Initialize(boat, boatExposure);
             // Initialize must come first. SetDeathGripMode reads the boat to fix the grab offset.
-            t.SetDeathGripMode();
-            activeTentacles.Add(t);
+            tentacle.SetDeathGripMode();
+            activeTentacles.Add(tentacle);
         }
     }
 

@@ -52,25 +52,25 @@ public class BoatLanternLight : MonoBehaviour
     {
         if (pointLight == null) return;
 
-        GameDifficulty diff = GameManager.Instance != null ? GameManager.Instance.Difficulty : GameDifficulty.Medium;
-        float targetRadius, targetIntensity, targetWaterRange, targetWaterBrightness;
+        GameDifficulty difficulty = GameManager.Instance != null ? GameManager.Instance.Difficulty : GameDifficulty.Medium;
+        float targetRange, targetIntensity, targetWaterRange, targetWaterBrightness;
 
-        switch (diff)
+        switch (difficulty)
         {
             case GameDifficulty.Easy:
-                targetRadius = easyRange;
+                targetRange = easyRange;
                 targetIntensity = easyIntensity;
                 targetWaterRange = easyWaterRange;
                 targetWaterBrightness = easyWaterBrightness;
                 break;
             case GameDifficulty.Hard:
-                targetRadius = hardRange;
+                targetRange = hardRange;
                 targetIntensity = hardIntensity;
                 targetWaterRange = hardWaterRange;
                 targetWaterBrightness = hardWaterBrightness;
                 break;
             default:
-                targetRadius = mediumRange;
+                targetRange = mediumRange;
                 targetIntensity = mediumIntensity;
                 targetWaterRange = mediumWaterRange;
                 targetWaterBrightness = mediumWaterBrightness;
@@ -86,7 +86,7 @@ public class BoatLanternLight : MonoBehaviour
 
         pointLight.type = LightType.Point;
         pointLight.color = warmColor;
-        pointLight.range = targetRadius;
+        pointLight.range = targetRange;
         pointLight.intensity = targetIntensity * flickerScale;
 
         bool isLightActive = pointLight.isActiveAndEnabled && pointLight.intensity > 0f;

@@ -162,8 +162,8 @@ public class BoatMovement : MonoBehaviour
         // --- Speed ---
         float turnRatio = Mathf.Clamp01(Mathf.Abs(currentTurnRate) / Mathf.Max(1f, turnSpeed));
         // Negative throttle scales by reverseSpeed, which makes the target negative.
-        float maxSpeed = throttle >= 0f ? throttle * forwardSpeed : throttle * reverseSpeed;
-        float targetSpeed = maxSpeed * speedMultiplier * (1f - turnRatio * turnSpeedLoss)
+        float throttleSpeed = throttle >= 0f ? throttle * forwardSpeed : throttle * reverseSpeed;
+        float targetSpeed = throttleSpeed * speedMultiplier * (1f - turnRatio * turnSpeedLoss)
                             * Mathf.Clamp(externalDragMultiplier, 0.15f, 1f);
 
         bool noInput = Mathf.Abs(throttle) < 0.05f;
@@ -182,8 +182,8 @@ public class BoatMovement : MonoBehaviour
         float reverseSteeringSign = CurrentSpeed < -0.05f ? -1f : 1f;
         // waveTurn is added even without input, so waves can yaw a stationary boat.
         float targetTurnRate = steer * turnSpeed * steerAmount * reverseSteeringSign + waveTurn;
-        float turnRate = Mathf.Abs(steer) > 0.05f ? turnAcceleration : turnDamping;
-        float turnBlend = 1f - Mathf.Exp(-turnRate * dt);
+        float turnBlendRate = Mathf.Abs(steer) > 0.05f ? turnAcceleration : turnDamping;
+        float turnBlend = 1f - Mathf.Exp(-turnBlendRate * dt);
         currentTurnRate = Mathf.Lerp(currentTurnRate, targetTurnRate, turnBlend);
 
         // --- Apply rotation ---

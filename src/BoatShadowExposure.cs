@@ -125,8 +125,8 @@ public class BoatShadowExposure : MonoBehaviour
         if (inkVeilTimer > 0f)
         {
             // The veil wears off 1.75× faster inside the beam.
-            var vLight = IsInLight ? 1.75f : 1f;
-            inkVeilTimer = Mathf.Max(0f, inkVeilTimer - vLight * Time.deltaTime);
+            var veilWearRate = IsInLight ? 1.75f : 1f;
+            inkVeilTimer = Mathf.Max(0f, inkVeilTimer - veilWearRate * Time.deltaTime);
         }
 
         var gm = GameManager.Instance;
@@ -178,10 +178,10 @@ public class BoatShadowExposure : MonoBehaviour
                 boatMovement.enabled = false;
             }
 
-            var eventSpawner = FindFirstObjectByType<AbyssalTentacleSpawner>();
-            if (eventSpawner != null)
+            var tentacleSpawner = FindFirstObjectByType<AbyssalTentacleSpawner>();
+            if (tentacleSpawner != null)
             {
-                eventSpawner.SpawnSinkingRing(6);
+                tentacleSpawner.SpawnSinkingRing(6);
             }
 
             var lighthouseBeam = FindFirstObjectByType<StormLighthouseBeam>();
@@ -206,8 +206,8 @@ public class BoatShadowExposure : MonoBehaviour
                 _ => 0.14f
             };
 
-            float starMult = GameManager.Instance != null ? GameManager.Instance.BoatSpeedMultiplier : 1f;
-            float targetSpeed = baseCruisingSpeedScale * starMult * grabPenalty;
+            float boatSpeedMult = GameManager.Instance != null ? GameManager.Instance.BoatSpeedMultiplier : 1f;
+            float targetSpeed = baseCruisingSpeedScale * boatSpeedMult * grabPenalty;
 
             // The drag eases toward its target at a rate of 4 per second rather than snapping to
             // it.

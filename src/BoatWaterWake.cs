@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Rendering;
 
 /// <summary>
 /// Procedural bow spray + stern wake using runtime foam billboard particles.
@@ -246,8 +247,7 @@ public class BoatWaterWake : MonoBehaviour
         if (mat.HasProperty("_ZWrite")) mat.SetFloat("_ZWrite", 0f);
         mat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
         mat.SetOverrideTag("RenderType", "Transparent");
-        // 3000 is the standard transparent render queue.
-        mat.renderQueue = 3000;
+        mat.renderQueue = (int)RenderQueue.Transparent;
         return mat;
     }
 

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// The field defaults equal the Medium preset, which CreatePreset repeats in its default branch.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class StormRunConfig
 {
     public int routeSteps = 34;
@@ -32,9 +32,9 @@ public class StormRunConfig
     /// <summary>
     /// Every value other than Easy and Hard, including Medium, takes the default branch.
     /// </summary>
-    public static StormRunConfig CreatePreset(GameDifficulty d)
+    public static StormRunConfig CreatePreset(GameDifficulty difficulty)
     {
-        switch (d)
+        switch (difficulty)
         {
             case GameDifficulty.Easy:
                 // Easy switches off shadow exposure, tentacles, mortars and lens overheat
@@ -322,8 +322,7 @@ public class GameManager : MonoBehaviour
             if (src.loop || src.gameObject.name.IndexOf("music", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 // Scale looping sources so music volume is relative to the listener (sfx) volume
-                float value = sfxVolume > 0.001f ? (musicVolume / sfxVolume) : 0f;
-                src.volume = Mathf.Clamp01(value);
+                src.volume = Mathf.Clamp01(sfxVolume > 0.001f ? (musicVolume / sfxVolume) : 0f);
             }
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -227,38 +226,38 @@ public class SeaMapGenerator : MonoBehaviour
 
         // These rows differ from the diverge and merge rows above. Example with 34 steps: 10,
         // max(12, 19) = 19 and min(32, max(21, 27)) = 27.
-        int divergeStepFinal = Mathf.Max(2, Mathf.RoundToInt(stepsAlongCourse * 0.28f));
-        int mergeStepFinal = Mathf.Max(divergeStepFinal + 2, Mathf.RoundToInt(stepsAlongCourse * 0.56f));
-        int finishGateStep = Mathf.Min(stepsAlongCourse - 2, Mathf.Max(mergeStepFinal + 2, Mathf.RoundToInt(stepsAlongCourse * 0.8f)));
+        int firstLandmarkStep = Mathf.Max(2, Mathf.RoundToInt(stepsAlongCourse * 0.28f));
+        int secondLandmarkStep = Mathf.Max(firstLandmarkStep + 2, Mathf.RoundToInt(stepsAlongCourse * 0.56f));
+        int finishGateStep = Mathf.Min(stepsAlongCourse - 2, Mathf.Max(secondLandmarkStep + 2, Mathf.RoundToInt(stepsAlongCourse * 0.8f)));
 
         // Rows 0 and the last row are never filled, so start and finish stay open.
         for (int step = 1; step < stepsAlongCourse - 1; step++)
         {
             // Landmark rows fill every non-water cell with larger, less scattered rocks, forming
             // walls whose only gaps are the water cells.
-            bool keepLandmarkRow = step == divergeStepFinal || step == mergeStepFinal || step == finishGateStep;
+            bool isLandmarkRow = step == firstLandmarkStep || step == secondLandmarkStep || step == finishGateStep;
             for (int lane = 0; lane < lanesAcross; lane++)
             {
                 if (water[step, lane]) continue;
 
-                if (!keepLandmarkRow && rng.NextDouble() >= rockChance)
+                if (!isLandmarkRow && rng.NextDouble() >= rockChance)
                     continue;
 
-                Vector3 c = CellPosition(step, lane);
-                float spreadX = keepLandmarkRow ? 0.14f : 0.28f;
-                float spreadZ = keepLandmarkRow ? 0.14f : 0.28f;
-                c.x += (float)(rng.NextDouble() - 0.5) * cellSize * spreadX;
-                c.z += (float)(rng.NextDouble() - 0.5) * cellSize * spreadZ;
+                Vector3 rockPos = CellPosition(step, lane);
+                float spreadX = isLandmarkRow ? 0.14f : 0.28f;
+                float spreadZ = isLandmarkRow ? 0.14f : 0.28f;
+                rockPos.x += (float)(rng.NextDouble() - 0.5) * cellSize * spreadX;
+                rockPos.z += (float)(rng.NextDouble() - 0.5) * cellSize * spreadZ;
                 // Sunk below the waterline; with the rock base 2.5 lower still, no gap shows at
                 // the waterline.
-                c.y = waterLevel - 0.8f;
+                rockPos.y = waterLevel - 0.8f;
 
-                float radius = keepLandmarkRow
+                float radius = isLandmarkRow
                     ? Mathf.Lerp(maxRockRadius * 0.95f, cellSize * 0.52f, (float)rng.NextDouble())
                     : Mathf.Lerp(minRockRadius, maxRockRadius, (float)rng.NextDouble());
                 float height = Mathf.Lerp(minRockHeight, maxRockHeight, (float)rng.NextDouble());
                 float yaw = (float)rng.NextDouble() * Mathf.PI * 2f;
-                AddJaggedRock(verts, cols, tris, c, radius, height, yaw, rng);
+                AddJaggedRock(verts, cols, tris, rockPos, radius, height, yaw, rng);
             }
         }
 
@@ -423,7 +422,7 @@ public class SeaMapGenerator : MonoBehaviour
         harbor.transform.rotation = Quaternion.LookRotation(CourseForward, Vector3.up);
 
         Material structureMat = GetStructureMaterial(new Color(0.24f, 0.17f, 0.12f), 0.12f);
-        Material ironMat = GetStructureMaterial(new Color(0.14f, 0.17f, 0.13f), 0.08f);
+        Material groundMat = GetStructureMaterial(new Color(0.14f, 0.17f, 0.13f), 0.08f);
         Material stoneMat = GetRockMaterial();
 
         GameObject shore = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -438,7 +437,7 @@ public class SeaMapGenerator : MonoBehaviour
         ground.transform.SetParent(harbor.transform, false);
         ground.transform.localPosition = new Vector3(0f, 3.35f, 25f);
         ground.transform.localScale = new Vector3(cellSize * 3.2f, 0.6f, 28f);
-        ground.GetComponent<Renderer>().sharedMaterial = ironMat;
+        ground.GetComponent<Renderer>().sharedMaterial = groundMat;
 
         GameObject shed = GameObject.CreatePrimitive(PrimitiveType.Cube);
         shed.name = "HarborShed";
@@ -492,12 +491,12 @@ public class SeaMapGenerator : MonoBehaviour
 
         Material ironMat = GetStructureMaterial(new Color(0.18f, 0.21f, 0.24f), 0.25f);
 
-        GameObject float0 = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-        float0.name = "BuoyFloat";
-        float0.transform.SetParent(buoy.transform, false);
-        float0.transform.localPosition = new Vector3(0f, 0.1f, 0f);
-        float0.transform.localScale = new Vector3(1.8f, 0.55f, 1.8f);
-        float0.GetComponent<Renderer>().sharedMaterial = ironMat;
+        GameObject buoyFloat = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+        buoyFloat.name = "BuoyFloat";
+        buoyFloat.transform.SetParent(buoy.transform, false);
+        buoyFloat.transform.localPosition = new Vector3(0f, 0.1f, 0f);
+        buoyFloat.transform.localScale = new Vector3(1.8f, 0.55f, 1.8f);
+        buoyFloat.GetComponent<Renderer>().sharedMaterial = ironMat;
 
         GameObject mast = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
         mast.name = "BuoyMast";
@@ -518,9 +517,9 @@ public class SeaMapGenerator : MonoBehaviour
         orb.transform.localScale = Vector3.one * size;
         // The orb has no collider, so the boat never hits it.
         if (Application.isPlaying)
-            UnityEngine.Object.Destroy(orb.GetComponent<Collider>());
+            Destroy(orb.GetComponent<Collider>());
         else
-            UnityEngine.Object.DestroyImmediate(orb.GetComponent<Collider>());
+            DestroyImmediate(orb.GetComponent<Collider>());
 
         // If neither shader exists the orb keeps the primitive's default material but still gets
         // its light.
@@ -539,11 +538,11 @@ public class SeaMapGenerator : MonoBehaviour
 
         GameObject lightGo = new GameObject("BeaconLight");
         lightGo.transform.SetParent(orb.transform, false);
-        Light pl = lightGo.AddComponent<Light>();
-        pl.type = LightType.Point;
-        pl.color = glowColor;
-        pl.range = lightRange;
-        pl.intensity = intensity;
+        Light pointLight = lightGo.AddComponent<Light>();
+        pointLight.type = LightType.Point;
+        pointLight.color = glowColor;
+        pointLight.range = lightRange;
+        pointLight.intensity = intensity;
     }
 
     private Material GetStructureMaterial(Color color, float smoothness)
@@ -575,7 +574,7 @@ public class SeaMapGenerator : MonoBehaviour
 
     private Vector3 CellPosition(int step, int lane)
     {
-        Vector3 o = transform.position;
+        Vector3 origin = transform.position;
         // Grid is centered on this transform. Example with 16 lanes and cellSize 16: lane 0 is at
         // -120, lane 15 at +120.
         float laneOffset = (lane - (lanesAcross - 1) * 0.5f) * cellSize;
@@ -583,28 +582,28 @@ public class SeaMapGenerator : MonoBehaviour
 
         // On the -X axis, steps run toward -X and lanes along Z.
         if (axis == CourseAxis.RightToLeftNegX)
-            return new Vector3(o.x - stepOffset, waterLevel, o.z + laneOffset);
+            return new Vector3(origin.x - stepOffset, waterLevel, origin.z + laneOffset);
 
-        return new Vector3(o.x + laneOffset, waterLevel, o.z + stepOffset);
+        return new Vector3(origin.x + laneOffset, waterLevel, origin.z + stepOffset);
     }
 
     public static void AddJaggedRock(List<Vector3> verts, List<Color> cols, List<int> tris,
         Vector3 center, float radius, float height, float yaw, System.Random rng)
     {
         // Seven sides, each a lower wall quad and a triangle up to an off-center apex.
-        const int n = 7;
-        Vector3[] bottom = new Vector3[n];
-        Vector3[] top = new Vector3[n];
-        for (int i = 0; i < n; i++)
+        const int sides = 7;
+        Vector3[] bottom = new Vector3[sides];
+        Vector3[] top = new Vector3[sides];
+        for (int i = 0; i < sides; i++)
         {
-            float a = yaw + i / (float)n * Mathf.PI * 2f + (float)(rng.NextDouble() - 0.5) * 0.22f;
-            float r = radius * Mathf.Lerp(0.75f, 1.15f, (float)rng.NextDouble());
-            float h = r * Mathf.Lerp(0.45f, 0.72f, (float)rng.NextDouble());
-            float hh = height * Mathf.Lerp(0.55f, 0.85f, (float)rng.NextDouble());
+            float angle = yaw + i / (float)sides * Mathf.PI * 2f + (float)(rng.NextDouble() - 0.5) * 0.22f;
+            float bottomR = radius * Mathf.Lerp(0.75f, 1.15f, (float)rng.NextDouble());
+            float topR = bottomR * Mathf.Lerp(0.45f, 0.72f, (float)rng.NextDouble());
+            float topH = height * Mathf.Lerp(0.55f, 0.85f, (float)rng.NextDouble());
             // The base ring is 2.5 units below the center and wider than the top ring, giving
             // sloped sides.
-            bottom[i] = center + new Vector3(Mathf.Cos(a) * r, -2.5f, Mathf.Sin(a) * r);
-            top[i] = center + new Vector3(Mathf.Cos(a) * h, hh, Mathf.Sin(a) * h);
+            bottom[i] = center + new Vector3(Mathf.Cos(angle) * bottomR, -2.5f, Mathf.Sin(angle) * bottomR);
+            top[i] = center + new Vector3(Mathf.Cos(angle) * topR, topH, Mathf.Sin(angle) * topR);
         }
 
         Vector3 apex = center + new Vector3((float)(rng.NextDouble() - 0.5) * radius * 0.35f, height, (float)(rng.NextDouble() - 0.5) * radius * 0.35f);
@@ -612,9 +611,9 @@ public class SeaMapGenerator : MonoBehaviour
         Color mid = new Color(0.28f, 0.3f, 0.34f);
         Color high = new Color(0.38f, 0.4f, 0.44f);
 
-        for (int i = 0; i < n; i++)
+        for (int i = 0; i < sides; i++)
         {
-            int j = (i + 1) % n;
+            int j = (i + 1) % sides;
             AddTri(verts, cols, tris, bottom[i], top[i], top[j], low, mid, mid);
             AddTri(verts, cols, tris, bottom[i], top[j], bottom[j], low, mid, low);
             AddTri(verts, cols, tris, top[i], apex, top[j], mid, high, mid);
@@ -624,16 +623,16 @@ public class SeaMapGenerator : MonoBehaviour
     private static void AddTri(List<Vector3> verts, List<Color> cols, List<int> tris,
         Vector3 a, Vector3 b, Vector3 c, Color ca, Color cb, Color cc)
     {
-        int i = verts.Count;
+        int start = verts.Count;
         verts.Add(a);
         verts.Add(b);
         verts.Add(c);
         cols.Add(ca);
         cols.Add(cb);
         cols.Add(cc);
-        tris.Add(i);
-        tris.Add(i + 1);
-        tris.Add(i + 2);
+        tris.Add(start);
+        tris.Add(start + 1);
+        tris.Add(start + 2);
     }
 
     [ContextMenu("Clear Generated Map")]
@@ -703,10 +702,10 @@ public class FinishGoalTrigger : MonoBehaviour
         if (boat == null)
             return;
 
-        Vector3 d = boat.transform.position - transform.position;
-        d.y = 0f;
+        Vector3 toBoat = boat.transform.position - transform.position;
+        toBoat.y = 0f;
         // Compared squared; the default radius of 16 gives 256.
-        bool inside = d.sqrMagnitude <= triggerRadius * triggerRadius;
+        bool inside = toBoat.sqrMagnitude <= triggerRadius * triggerRadius;
         if (inside)
             gm?.CompleteRun();
     }

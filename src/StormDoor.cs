@@ -80,7 +80,7 @@ public sealed class OilLampToggle : MonoBehaviour
     }
 }
 
-/// <summary>Дверь грозовой ночи (Шаг 3): интеракция с удержанием, свой переход со сценой грозы и маяком.</summary>
+/// <summary>Дверь грозовой ночи: интеракция с удержанием, свой переход со сценой грозы и маяком.</summary>
 [DisallowMultipleComponent]
 public sealed class StormDoorInteractable : MonoBehaviour
 {
@@ -254,26 +254,26 @@ public sealed class StormDoorInteractable : MonoBehaviour
             t += Time.deltaTime;
             // The beacon reaches full alpha after 0.5 s and fades out over the last 0.8 s, from
             // 3.8 to 4.6 s.
-            float a = Mathf.Clamp01(t / 0.5f);
-            if (t > totalTime - 0.8f) a *= Mathf.Clamp01((totalTime - t) / 0.8f);
+            float beaconAlpha = Mathf.Clamp01(t / 0.5f);
+            if (t > totalTime - 0.8f) beaconAlpha *= Mathf.Clamp01((totalTime - t) / 0.8f);
             // Точка-лодка мягко мерцает и плавно проявляется поверх затемнённой сцены.
             float pulse = 0.45f + 0.55f * (0.5f + 0.5f * Mathf.Sin(t * 7.5f));
-            beaconImg.color = new Color(1f, 0.83f, 0.42f, a * pulse);
+            beaconImg.color = new Color(1f, 0.83f, 0.42f, beaconAlpha * pulse);
             // pulse ranges from 0.45 to 1.0, so the dot scales between about 0.96 and 1.1.
             float scale = 0.85f + 0.25f * pulse;
             beaconImg.rectTransform.localScale = new Vector3(scale, scale, 1f);
 
             // Текст проявляется чуть позже, когда точка уже появилась.
-            float tt = 0f;
+            float textAlpha = 0f;
             if (t >= 0.7f)
             {
                 // The text fades in from 0.7 to 1.4 s and follows the same final 0.8 s fade-out as
                 // the dot.
                 float progress = Mathf.Clamp01((t - 0.7f) / 0.7f);
                 float fadeOutMul = t > totalTime - 0.8f ? Mathf.Clamp01((totalTime - t) / 0.8f) : 1f;
-                tt = Mathf.Min(progress, fadeOutMul);
+                textAlpha = Mathf.Min(progress, fadeOutMul);
             }
-            txt.color = new Color(0.93f, 0.87f, 0.74f, tt);
+            txt.color = new Color(0.93f, 0.87f, 0.74f, textAlpha);
             yield return null;
         }
         beaconImg.color = new Color(1f, 0.83f, 0.42f, 0f);

@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
-/// Motor Rotor-Light "Storm Keeper".
-/// Incluye sistema de inercia (velocidad acumulada con lerp), control de enfoque dinámico del haz (SpotLight angle & intensity) y sobrecalentamiento del foco.
+/// Rotor light for "Storm Keeper".
+/// Includes an inertia system (velocity accumulated with lerp), dynamic beam focus control (SpotLight angle & intensity) and spotlight overheating.
 /// </summary>
 [DisallowMultipleComponent]
 public class StormLighthouseBeam : MonoBehaviour
@@ -119,11 +119,11 @@ public class StormLighthouseBeam : MonoBehaviour
 
         if (pitchPivot != null)
         {
-            float x = pitchPivot.localEulerAngles.x;
+            float startPitch = pitchPivot.localEulerAngles.x;
             // localEulerAngles reports 0..360, so a pitch of -5 reads as 355. Shifting to
             // -180..180 first keeps such a value from clamping to maxPitch.
-            if (x > 180f) x -= 360f;
-            currentPitch = Mathf.Clamp(x, minPitch, maxPitch);
+            if (startPitch > 180f) startPitch -= 360f;
+            currentPitch = Mathf.Clamp(startPitch, minPitch, maxPitch);
             spotLight = pitchPivot.GetComponentInChildren<Light>();
             oceanLight = pitchPivot.GetComponentInChildren<OceanLighthouseLight>();
         }
@@ -276,11 +276,11 @@ public class StormLighthouseBeam : MonoBehaviour
 
         focusInput = Mathf.Clamp(focusInput, -1f, 1f);
 
-        float overMul = (GameManager.Instance != null) ? GameManager.Instance.LensOverheatMultiplier : 1f;
+        float overheatRateMul = (GameManager.Instance != null) ? GameManager.Instance.LensOverheatMultiplier : 1f;
         // Overheat applies only when the multiplier is above 0.001 and either there is no
         // GameManager, the shadow debuff is on, or the config is custom. Otherwise heat is
         // cleared.
-        if (overMul > 0.001f && (GameManager.Instance == null || GameManager.Instance.ShadowDebuffEnabled || GameManager.Instance.IsCustomConfig))
+        if (overheatRateMul > 0.001f && (GameManager.Instance == null || GameManager.Instance.ShadowDebuffEnabled || GameManager.Instance.IsCustomConfig))
         {
             if (overheatTimer > 0f)
             {
@@ -298,7 +298,7 @@ public class StormLighthouseBeam : MonoBehaviour
                 // not cooling.
                 if (currentSpotAngle < heatThresholdAngle)
                 {
-                    lensHeat += heatBuildRate * overMul * dt;
+                    lensHeat += heatBuildRate * overheatRateMul * dt;
                 }
                 else
                 {
@@ -432,11 +432,11 @@ public class StormLighthouseBeam : MonoBehaviour
 
         // At rate 3, a multiplier covers about 63% of the way to its target in a third of a
         // second.
-        float lerpSpeed = 1f - Mathf.Exp(-3f * dt);
-        fadeBrightnessMul = Mathf.Lerp(fadeBrightnessMul, targetBrightness, lerpSpeed);
-        fadeWaterMul = Mathf.Lerp(fadeWaterMul, targetWater, lerpSpeed);
-        fadeRangeMul = Mathf.Lerp(fadeRangeMul, targetRange, lerpSpeed);
-        CurrentBurnDamageMultiplier = Mathf.Lerp(CurrentBurnDamageMultiplier, targetBurn, lerpSpeed);
+        float blend = 1f - Mathf.Exp(-3f * dt);
+        fadeBrightnessMul = Mathf.Lerp(fadeBrightnessMul, targetBrightness, blend);
+        fadeWaterMul = Mathf.Lerp(fadeWaterMul, targetWater, blend);
+        fadeRangeMul = Mathf.Lerp(fadeRangeMul, targetRange, blend);
+        CurrentBurnDamageMultiplier = Mathf.Lerp(CurrentBurnDamageMultiplier, targetBurn, blend);
 
         ApplyFocus();
     }

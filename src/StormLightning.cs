@@ -45,11 +45,11 @@ public class StormLightning : MonoBehaviour
         {
             // This falls back to the first directional light found, including inactive ones. With
             // several directional lights, which one is used is not defined.
-            foreach (Light l in FindObjectsByType<Light>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            foreach (Light light in FindObjectsByType<Light>(FindObjectsInactive.Include, FindObjectsSortMode.None))
             {
-                if (l.type == LightType.Directional)
+                if (light.type == LightType.Directional)
                 {
-                    directionalLight = l;
+                    directionalLight = light;
                     break;
                 }
             }
@@ -162,8 +162,7 @@ public class StormLightning : MonoBehaviour
             }
         }
 
-        Color sky = Color.Lerp(baseFogColor, flashSkyColor, flashStrength);
-        RenderSettings.fogColor = sky;
+        RenderSettings.fogColor = Color.Lerp(baseFogColor, flashSkyColor, flashStrength);
 
         if (sceneCameras != null)
         {

@@ -234,8 +234,8 @@ public class StormRain : MonoBehaviour
             for (int x = 0; x < w; x++)
             {
                 // Narrow in X: peak only in center column pair, thin at edges
-                float center = (x == 1 || x == 2) ? 1f : 0.55f;
-                tex.SetPixel(x, y, new Color(1f, 1f, 1f, lon * center));
+                float columnWeight = (x == 1 || x == 2) ? 1f : 0.55f;
+                tex.SetPixel(x, y, new Color(1f, 1f, 1f, lon * columnWeight));
             }
         }
 
@@ -247,13 +247,13 @@ public class StormRain : MonoBehaviour
 
     private static Material CreateRainMaterial(Texture2D tex)
     {
-        Shader urpShader = Shader.Find("Universal Render Pipeline/Particles/Unlit");
-        if (urpShader == null)
-            urpShader = Shader.Find("Particles/Standard Unlit");
-        if (urpShader == null)
-            urpShader = Shader.Find("Sprites/Default");
+        Shader shader = Shader.Find("Universal Render Pipeline/Particles/Unlit");
+        if (shader == null)
+            shader = Shader.Find("Particles/Standard Unlit");
+        if (shader == null)
+            shader = Shader.Find("Sprites/Default");
 
-        Material m = new Material(urpShader);
+        Material m = new Material(shader);
         m.name = "StormRainMat";
         if (m.HasProperty("_BaseMap")) m.SetTexture("_BaseMap", tex);
         if (m.HasProperty("_MainTex")) m.SetTexture("_MainTex", tex);
@@ -271,8 +271,8 @@ public class StormRain : MonoBehaviour
             m.EnableKeyword("_ALPHABLEND_ON");
         }
 
-        if (m.HasProperty("_SrcBlend")) m.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
-        if (m.HasProperty("_DstBlend")) m.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+        if (m.HasProperty("_SrcBlend")) m.SetInt("_SrcBlend", (int)BlendMode.SrcAlpha);
+        if (m.HasProperty("_DstBlend")) m.SetInt("_DstBlend", (int)BlendMode.OneMinusSrcAlpha);
         // No depth writes, so overlapping streaks do not hide each other.
         if (m.HasProperty("_ZWrite")) m.SetInt("_ZWrite", 0);
 

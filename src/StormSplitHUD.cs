@@ -239,11 +239,11 @@ public sealed class StormSplitHUD : MonoBehaviour
         bodyRt.offsetMin = new Vector2(40f, 96f);
         bodyRt.offsetMax = new Vector2(-40f, -84f);
 
-        var freePlay = CreateButton("FreePlayButton", paper.transform, "Свободная игра", new Vector2(-150f, 22f));
-        freePlay.onClick.AddListener(StartFreePlay);
+        var freePlayButton = CreateButton("FreePlayButton", paper.transform, "Свободная игра", new Vector2(-150f, 22f));
+        freePlayButton.onClick.AddListener(StartFreePlay);
 
-        var next = CreateButton("ContinueButton", paper.transform, "Продолжить", new Vector2(150f, 22f));
-        next.onClick.AddListener(ContinueStory);
+        var continueButton = CreateButton("ContinueButton", paper.transform, "Продолжить", new Vector2(150f, 22f));
+        continueButton.onClick.AddListener(ContinueStory);
 
         endScreen.SetActive(false);
     }

@@ -284,19 +284,19 @@ public class StormStartMenuUI : MonoBehaviour
         bodyRt.offsetMin = new Vector2(36f, 92f);
         bodyRt.offsetMax = new Vector2(-36f, -84f);
 
-        var okButton = CreatePanel("OkButton", paper.transform, ColBtnActive);
-        var okRt = okButton.GetComponent<RectTransform>();
+        var okButtonGo = CreatePanel("OkButton", paper.transform, ColBtnActive);
+        var okRt = okButtonGo.GetComponent<RectTransform>();
         okRt.anchorMin = new Vector2(0.5f, 0f);
         okRt.anchorMax = new Vector2(0.5f, 0f);
         okRt.pivot = new Vector2(0.5f, 0f);
         okRt.anchoredPosition = new Vector2(0f, 22f);
         okRt.sizeDelta = new Vector2(200f, 52f);
 
-        var okBtn = okButton.AddComponent<Button>();
-        okBtn.targetGraphic = okButton.GetComponent<Image>();
+        var okBtn = okButtonGo.AddComponent<Button>();
+        okBtn.targetGraphic = okButtonGo.GetComponent<Image>();
         okBtn.onClick.AddListener(DismissBriefing);
 
-        var okLabel = CreateBriefingText("OkLabel", okButton.transform, uiFont,
+        var okLabel = CreateBriefingText("OkLabel", okButtonGo.transform, uiFont,
             "ОК", 24, Color.white, TextAnchor.MiddleCenter);
         okLabel.fontStyle = FontStyle.Bold;
         var okLabelRt = okLabel.GetComponent<RectTransform>();
@@ -473,15 +473,15 @@ public class StormStartMenuUI : MonoBehaviour
         RefreshPageVisibility();
     }
 
-    private void SelectPreset(GameDifficulty diff, bool syncSliders)
+    private void SelectPreset(GameDifficulty difficulty, bool syncSliders)
     {
-        selectedPreset = diff;
-        workingConfig = StormRunConfig.CreatePreset(diff);
+        selectedPreset = difficulty;
+        workingConfig = StormRunConfig.CreatePreset(difficulty);
         editedSincePreset = false;
 
         if (GameManager.Instance != null)
         {
-            GameManager.Instance.SetDifficulty(diff);
+            GameManager.Instance.SetDifficulty(difficulty);
         }
 
         RefreshUI();
@@ -625,15 +625,15 @@ public class StormStartMenuUI : MonoBehaviour
     {
         if (tooltipPanel == null || Mouse.current == null) return;
 
-        Vector2 mp = Mouse.current.position.ReadValue();
+        Vector2 mousePos = Mouse.current.position.ReadValue();
         Vector2 panelSize = tooltipPanel.sizeDelta;
 
         // The clamp treats (tx, ty) as the panel's top-left corner and keeps it 16 px inside the
         // screen. For example, with the mouse at (100, 50), a 300×120 panel and a 1920×1080
         // screen, tx = 120 and ty = clamp(30, 136, 1064) = 136, so the panel is pushed up to stay
         // on screen.
-        float tx = Mathf.Clamp(mp.x + 20f, 16f, Screen.width - panelSize.x - 16f);
-        float ty = Mathf.Clamp(mp.y - 20f, panelSize.y + 16f, Screen.height - 16f);
+        float tx = Mathf.Clamp(mousePos.x + 20f, 16f, Screen.width - panelSize.x - 16f);
+        float ty = Mathf.Clamp(mousePos.y - 20f, panelSize.y + 16f, Screen.height - 16f);
 
         tooltipPanel.position = new Vector3(tx, ty, 0f);
     }
