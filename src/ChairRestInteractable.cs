@@ -43,7 +43,7 @@ public sealed class ChairRestInteractable : MonoBehaviour
     private Quaternion transStartRot;
     private Vector3 targetWorldPos;
     private Quaternion baseLookRot;
-    private float transT;
+    private float glideProgress;
     private float headYaw;
     private float headPitch;
 
@@ -62,13 +62,13 @@ public sealed class ChairRestInteractable : MonoBehaviour
         furnace = FindFirstObjectByType<HearthFurnace>();
         if (sitPositionPoint == null)
         {
-            GameObject sp = GameObject.Find("PointPechkaSit") ?? GameObject.Find("PointSit") ?? GameObject.Find("SitPoint") ?? GameObject.Find("ChairSitPoint") ?? GameObject.Find("PointPechkaView");
-            if (sp != null) sitPositionPoint = sp.transform;
+            GameObject sitPointGo = GameObject.Find("PointPechkaSit") ?? GameObject.Find("PointSit") ?? GameObject.Find("SitPoint") ?? GameObject.Find("ChairSitPoint") ?? GameObject.Find("PointPechkaView");
+            if (sitPointGo != null) sitPositionPoint = sitPointGo.transform;
         }
         if (lookTargetPoint == null)
         {
-            GameObject lp = GameObject.Find("PointPechkaView") ?? GameObject.Find("PointView") ?? GameObject.Find("ViewPoint") ?? GameObject.Find("ChairViewPoint");
-            if (lp != null) lookTargetPoint = lp.transform;
+            GameObject lookPointGo = GameObject.Find("PointPechkaView") ?? GameObject.Find("PointView") ?? GameObject.Find("ViewPoint") ?? GameObject.Find("ChairViewPoint");
+            if (lookPointGo != null) lookTargetPoint = lookPointGo.transform;
         }
         RefreshPrompt();
     }
@@ -96,13 +96,13 @@ public sealed class ChairRestInteractable : MonoBehaviour
             return;
         }
 
-        if (transT < 1f)
+        if (glideProgress < 1f)
         {
             // Same floor as the [Min] attribute, in case the field is set from code. Example: 2 s
-            // at 60 fps advances transT about 0.0083 per frame.
-            float spd = Mathf.Max(0.2f, sitDurationSeconds);
-            transT = Mathf.Clamp01(transT + Time.deltaTime / spd);
-            float t = Mathf.SmoothStep(0f, 1f, transT);
+            // at 60 fps advances glideProgress about 0.0083 per frame.
+            float sitDuration = Mathf.Max(0.2f, sitDurationSeconds);
+            glideProgress = Mathf.Clamp01(glideProgress + Time.deltaTime / sitDuration);
+            float t = Mathf.SmoothStep(0f, 1f, glideProgress);
             camTransform.position = Vector3.Lerp(transStartPos, targetWorldPos, t);
             camTransform.rotation = Quaternion.Slerp(transStartRot, baseLookRot, t);
             // Mouse look stays disabled until the glide reaches the seat.
@@ -182,7 +182,7 @@ public sealed class ChairRestInteractable : MonoBehaviour
     private IEnumerator SitAndFinishRoutine(KeeperInteraction actor)
     {
         KeeperController keeper = actor.GetComponent<KeeperController>();
-        CharacterController cc = actor.GetComponent<CharacterController>();
+        CharacterController characterController = actor.GetComponent<CharacterController>();
         if (keeper == null || keeper.playerCamera == null)
         {
             yield break;
@@ -193,7 +193,7 @@ public sealed class ChairRestInteractable : MonoBehaviour
         // Input and the character controller stay off until the scene changes; nothing re-enables
         // them here.
         keeper.SetInputLocked(true);
-        if (cc != null) cc.enabled = false;
+        if (characterController != null) characterController.enabled = false;
 
         // Without a seat point, eyes are placed 1.1 m above the chair plus the offset.
         targetWorldPos = sitPositionPoint != null
@@ -224,7 +224,7 @@ public sealed class ChairRestInteractable : MonoBehaviour
         // camera is now.
         transStartPos = camTransform.position;
         transStartRot = camTransform.rotation;
-        transT = 0f;
+        glideProgress = 0f;
         headYaw = 0f;
         headPitch = 0f;
         // Raised only after every transition field is set, because LateUpdate starts reading them
@@ -236,10 +236,7 @@ public sealed class ChairRestInteractable : MonoBehaviour
         yield return new WaitForSeconds(sitWatchSeconds);
 
         // Final fade and thank-you screen.
-        var ui = BuildEndOverlay();
-        Image fadeImg = ui.Item1;
-        Text titleTxt = ui.Item2;
-        Text subTxt = ui.Item3;
+        (Image fadeImg, Text titleTxt, Text subTxt) = BuildEndOverlay();
 
         float t = 0f;
         while (t < fadeOutSeconds)
@@ -283,33 +280,33 @@ public sealed class ChairRestInteractable : MonoBehaviour
         if (f == null) f = Resources.GetBuiltinResource<Font>("Arial.ttf");
 
         GameObject canvasGo = new GameObject("YoungKeeperEndCanvas");
-        Canvas c = canvasGo.AddComponent<Canvas>();
-        c.renderMode = RenderMode.ScreenSpaceOverlay;
+        Canvas canvas = canvasGo.AddComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         // Draws above overlay canvases with a lower sorting order. The texts are children of the
         // fade image so they render on top of it.
-        c.sortingOrder = 100;
-        CanvasScaler cs = canvasGo.AddComponent<CanvasScaler>();
-        cs.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-        cs.referenceResolution = new Vector2(1920, 1080);
+        canvas.sortingOrder = 100;
+        CanvasScaler scaler = canvasGo.AddComponent<CanvasScaler>();
+        scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+        scaler.referenceResolution = new Vector2(1920, 1080);
 
         GameObject fadeGo = new GameObject("Fade", typeof(RectTransform), typeof(Image));
         fadeGo.transform.SetParent(canvasGo.transform, false);
-        RectTransform fr = fadeGo.GetComponent<RectTransform>();
+        RectTransform fadeRt = fadeGo.GetComponent<RectTransform>();
         // Zero offsets with full anchors stretch the fade over the whole screen.
-        fr.anchorMin = Vector2.zero;
-        fr.anchorMax = Vector2.one;
-        fr.offsetMin = Vector2.zero;
-        fr.offsetMax = Vector2.zero;
+        fadeRt.anchorMin = Vector2.zero;
+        fadeRt.anchorMax = Vector2.one;
+        fadeRt.offsetMin = Vector2.zero;
+        fadeRt.offsetMax = Vector2.zero;
         Image fadeImg = fadeGo.GetComponent<Image>();
         fadeImg.color = new Color(0.01f, 0.012f, 0.02f, 0f);
 
         GameObject titleGo = new GameObject("ThanksTitle", typeof(RectTransform), typeof(Text));
         titleGo.transform.SetParent(fadeGo.transform, false);
-        RectTransform tr = titleGo.GetComponent<RectTransform>();
-        tr.anchorMin = new Vector2(0.5f, 0.5f);
-        tr.anchorMax = new Vector2(0.5f, 0.5f);
-        tr.anchoredPosition = new Vector2(0f, 24f);
-        tr.sizeDelta = new Vector2(900f, 70f);
+        RectTransform titleRt = titleGo.GetComponent<RectTransform>();
+        titleRt.anchorMin = new Vector2(0.5f, 0.5f);
+        titleRt.anchorMax = new Vector2(0.5f, 0.5f);
+        titleRt.anchoredPosition = new Vector2(0f, 24f);
+        titleRt.sizeDelta = new Vector2(900f, 70f);
         Text titleTxt = titleGo.GetComponent<Text>();
         titleTxt.font = f;
         titleTxt.fontSize = 42;
@@ -320,11 +317,11 @@ public sealed class ChairRestInteractable : MonoBehaviour
 
         GameObject subGo = new GameObject("ThanksSub", typeof(RectTransform), typeof(Text));
         subGo.transform.SetParent(fadeGo.transform, false);
-        RectTransform sr = subGo.GetComponent<RectTransform>();
-        sr.anchorMin = new Vector2(0.5f, 0.5f);
-        sr.anchorMax = new Vector2(0.5f, 0.5f);
-        sr.anchoredPosition = new Vector2(0f, -34f);
-        sr.sizeDelta = new Vector2(900f, 50f);
+        RectTransform subRt = subGo.GetComponent<RectTransform>();
+        subRt.anchorMin = new Vector2(0.5f, 0.5f);
+        subRt.anchorMax = new Vector2(0.5f, 0.5f);
+        subRt.anchoredPosition = new Vector2(0f, -34f);
+        subRt.sizeDelta = new Vector2(900f, 50f);
         Text subTxt = subGo.GetComponent<Text>();
         subTxt.font = f;
         subTxt.fontSize = 24;

@@ -120,20 +120,20 @@ public class CoastTerrainGenerator : MonoBehaviour
                 float horDist = Vector2.Distance(new Vector2(localX, localZ), new Vector2(lighthouseLocal.x, lighthouseLocal.z));
                 // This is 1 within the plateau radius and 0 beyond radius + 15 m, so the terrain
                 // blends smoothly into the flat mount height.
-                float mountDelta = 1.0f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(lighthousePlateauRadius, lighthousePlateauRadius + 15.0f, horDist));
-                if (mountDelta > 0.001f)
+                float mountBlend = 1.0f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(lighthousePlateauRadius, lighthousePlateauRadius + 15.0f, horDist));
+                if (mountBlend > 0.001f)
                 {
                     float plateauY = waterLevel + lighthouseCliffHeight;
-                    height = Mathf.Lerp(height, plateauY, mountDelta);
+                    height = Mathf.Lerp(height, plateauY, mountBlend);
                 }
 
                 verts[z * vertCountW + x] = new Vector3(localX, height, localZ);
 
                 // Vertex colors: darker rock low, lighter rock high
                 float heightT = Mathf.Clamp01((height - waterLevel) / Mathf.Max(1f, lighthouseCliffHeight));
-                Color cDepth = new Color(0.14f, 0.16f, 0.17f, 1f);
-                Color cTop = new Color(0.32f, 0.33f, 0.34f, 1f);
-                colors[z * vertCountW + x] = Color.Lerp(cDepth, cTop, heightT);
+                Color lowRockColor = new Color(0.14f, 0.16f, 0.17f, 1f);
+                Color highRockColor = new Color(0.32f, 0.33f, 0.34f, 1f);
+                colors[z * vertCountW + x] = Color.Lerp(lowRockColor, highRockColor, heightT);
             }
         }
 

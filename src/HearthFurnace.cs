@@ -302,16 +302,16 @@ public sealed class HearthFurnace : MonoBehaviour
                 if (placedLogSlots[i] == null) continue;
                 // Without includeInactive, only active slots, the loaded logs, are found and
                 // charred.
-                Renderer[] rs = placedLogSlots[i].GetComponentsInChildren<Renderer>();
-                for (int r = 0; r < rs.Length; r++)
+                Renderer[] renderers = placedLogSlots[i].GetComponentsInChildren<Renderer>();
+                for (int r = 0; r < renderers.Length; r++)
                 {
-                    Material[] mats = rs[r].sharedMaterials;
+                    Material[] mats = renderers[r].sharedMaterials;
                     for (int m = 0; m < mats.Length; m++)
                     {
                         mats[m] = charredWoodMaterial;
                     }
                     // Every material slot on each renderer is replaced.
-                    rs[r].sharedMaterials = mats;
+                    renderers[r].sharedMaterials = mats;
                 }
             }
         }

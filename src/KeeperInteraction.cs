@@ -175,9 +175,9 @@ public sealed class KeeperInteraction : MonoBehaviour
         if (keyboard != null && keyboard.eKey.wasPressedThisFrame && FocusedItem != null)
         {
             // Не активировать StormDoorInteractable — он обрабатывается через hold-path
-            var stormDoorComp = FocusedItem.GetComponent<StormDoorInteractable>();
+            var stormDoor = FocusedItem.GetComponent<StormDoorInteractable>();
             // Storm doors react only to holding E, never to a tap.
-            if (stormDoorComp == null)
+            if (stormDoor == null)
             {
                 // Activation takes precedence over pickup when an item allows both.
                 if (FocusedItem.allowActivate)
@@ -196,7 +196,7 @@ public sealed class KeeperInteraction : MonoBehaviour
         if (keyboard != null && keyboard.eKey.isPressed && FocusedItem != null)
         {
             var furnace = FocusedItem.GetComponent<HearthFurnace>();
-            var storm = FocusedItem.GetComponent<StormDoorInteractable>();
+            var stormDoor = FocusedItem.GetComponent<StormDoorInteractable>();
 
             // Печь — удержание E
             if (furnace != null && furnace.CanHoldIgnite(this))
@@ -211,10 +211,10 @@ public sealed class KeeperInteraction : MonoBehaviour
             }
 
             // StormDoor — удержание E
-            if (storm != null && storm.CanHoldActivate())
+            if (stormDoor != null && stormDoor.CanHoldActivate())
             {
-                activeHoldDoor = storm;
-                storm.ProcessHoldActivate(this, Time.deltaTime);
+                activeHoldDoor = stormDoor;
+                stormDoor.ProcessHoldActivate(this, Time.deltaTime);
             }
             else if (activeHoldDoor != null)
             {

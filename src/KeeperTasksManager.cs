@@ -337,10 +337,10 @@ public sealed class KeeperTasksManager : MonoBehaviour
                 box.size = new Vector3(0.35f, 0.3f, 0.35f);
             }
 
-            Interactable ia = sceneKettle.GetComponent<Interactable>();
-            if (ia == null) ia = sceneKettle.AddComponent<Interactable>();
-            ia.allowActivate = true;
-            ia.allowPickup = false;
+            Interactable sceneInteractable = sceneKettle.GetComponent<Interactable>();
+            if (sceneInteractable == null) sceneInteractable = sceneKettle.AddComponent<Interactable>();
+            sceneInteractable.allowActivate = true;
+            sceneInteractable.allowPickup = false;
 
             kettle = sceneKettle.GetComponent<KettleInteractable>();
             if (kettle == null) kettle = sceneKettle.AddComponent<KettleInteractable>();
@@ -461,15 +461,15 @@ public sealed class KeeperTasksManager : MonoBehaviour
         GameObject canvasGo = new GameObject("KeeperTasksCanvas");
         // Parented to the manager so the note is destroyed along with it.
         canvasGo.transform.SetParent(transform, false);
-        Canvas c = canvasGo.AddComponent<Canvas>();
-        c.renderMode = RenderMode.ScreenSpaceOverlay;
-        c.sortingOrder = 45;
+        Canvas canvas = canvasGo.AddComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        canvas.sortingOrder = 45;
 
-        CanvasScaler cs = canvasGo.AddComponent<CanvasScaler>();
-        cs.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-        cs.referenceResolution = new Vector2(1920f, 1080f);
+        CanvasScaler scaler = canvasGo.AddComponent<CanvasScaler>();
+        scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+        scaler.referenceResolution = new Vector2(1920f, 1080f);
         // Weighs width and height equally when scaling from 1920x1080.
-        cs.matchWidthOrHeight = 0.5f;
+        scaler.matchWidthOrHeight = 0.5f;
 
         taskNoteRoot = new GameObject(
             "KeeperTasksNote",

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 /// <summary>
@@ -452,11 +451,11 @@ public sealed class MirrorEasterEgg : MonoBehaviour
             return;
         }
 
-        Texture2D target = currentKeeper == KeeperIdentity.YoungKeeper
+        Texture2D keeperTexture = currentKeeper == KeeperIdentity.YoungKeeper
             ? youngKeeperTexture
             : oldKeeperTexture;
 
-        if (target == null)
+        if (keeperTexture == null)
         {
             return;
         }
@@ -472,12 +471,12 @@ public sealed class MirrorEasterEgg : MonoBehaviour
         // чтобы текстура применилась независимо от шейдера материала головы.
         if (runtimeHeadMaterial.HasProperty("_BaseMap"))
         {
-            runtimeHeadMaterial.SetTexture("_BaseMap", target);
+            runtimeHeadMaterial.SetTexture("_BaseMap", keeperTexture);
         }
 
         if (runtimeHeadMaterial.HasProperty("_MainTex"))
         {
-            runtimeHeadMaterial.SetTexture("_MainTex", target);
+            runtimeHeadMaterial.SetTexture("_MainTex", keeperTexture);
         }
     }
 

@@ -186,9 +186,9 @@ public class OceanBorderRocksGenerator : MonoBehaviour
 
         for (int i = 0; i < sides; i++)
         {
-            int n = (i + 1) % sides;
-            AddFlatQuad(verts, cols, tris, outer[i], outer[n], inner[n], inner[i], cBase, cSide);
-            AddFlatTri(verts, cols, tris, inner[i], inner[n], apex, cSide, cTop);
+            int next = (i + 1) % sides;
+            AddFlatQuad(verts, cols, tris, outer[i], outer[next], inner[next], inner[i], cBase, cSide);
+            AddFlatTri(verts, cols, tris, inner[i], inner[next], apex, cSide, cTop);
         }
     }
 

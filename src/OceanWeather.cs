@@ -134,7 +134,7 @@ public class OceanWeather : MonoBehaviour
         // already in progress.
         from = ReadCurrent();
         // A copy, so editing the preset's fields later does not change a running transition.
-        target = OceanWeatherPreset.Lerp(preset, preset, 0f); // defensive clone
+        target = OceanWeatherPreset.Lerp(preset, preset, 0f);
         elapsed = 0f;
         duration = Mathf.Max(0f, seconds);
         if (duration == 0f) { Apply(target); target = null; }

@@ -6,9 +6,9 @@ using UnityEngine.UIElements;
 /// </summary>
 public class Readme : ScriptableObject
 {
-    public UnityEngine.UIElements.StyleSheet commonStyle;
-    public UnityEngine.UIElements.StyleSheet darkStyle;
-    public UnityEngine.UIElements.StyleSheet lightStyle;
+    public StyleSheet commonStyle;
+    public StyleSheet darkStyle;
+    public StyleSheet lightStyle;
     public Texture2D icon;
     public string title;
     public Section[] sections;

@@ -35,14 +35,14 @@ public class SeaLighting : MonoBehaviour
  AmbientMode oldAmbientMode; Color oldAmbientColor, oldBackground, oldSunColor;
  float oldAmbientIntensity, oldReflectionIntensity, oldSunIntensity, oldOceanDarkness;
  CameraClearFlags oldClearFlags; bool initialized;
- static readonly int OceanDarkness = Shader.PropertyToID("_OceanSceneDarkness");
+ static readonly int OceanDarknessId = Shader.PropertyToID("_OceanSceneDarkness");
 
  void OnEnable()
  {
   if(!sun) sun=RenderSettings.sun; if(!sceneCamera) sceneCamera=Camera.main;
   oldAmbientMode=RenderSettings.ambientMode; oldAmbientColor=RenderSettings.ambientLight;
   oldAmbientIntensity=RenderSettings.ambientIntensity; oldReflectionIntensity=RenderSettings.reflectionIntensity;
-  oldOceanDarkness = Shader.GetGlobalFloat(OceanDarkness);
+  oldOceanDarkness = Shader.GetGlobalFloat(OceanDarknessId);
   if(sun){ oldSunIntensity=sun.intensity; oldSunColor=sun.color; }
 
   if(sceneCamera){ oldClearFlags=sceneCamera.clearFlags; oldBackground=sceneCamera.backgroundColor; }
@@ -109,7 +109,7 @@ public class SeaLighting : MonoBehaviour
   RenderSettings.ambientMode=AmbientMode.Flat; RenderSettings.ambientIntensity=1f;
   RenderSettings.ambientLight=p.ambientColor; RenderSettings.reflectionIntensity=p.reflectionIntensity;
   if(sceneCamera){ sceneCamera.clearFlags=CameraClearFlags.SolidColor; sceneCamera.backgroundColor=p.skyColor; }
-  Shader.SetGlobalFloat(OceanDarkness,p.oceanDarkness);
+  Shader.SetGlobalFloat(OceanDarknessId,p.oceanDarkness);
  }
  void OnDisable()
  {
@@ -118,7 +118,7 @@ public class SeaLighting : MonoBehaviour
   RenderSettings.ambientMode=oldAmbientMode; RenderSettings.ambientLight=oldAmbientColor;
   RenderSettings.ambientIntensity=oldAmbientIntensity; RenderSettings.reflectionIntensity=oldReflectionIntensity;
   if(sceneCamera){ sceneCamera.clearFlags=oldClearFlags; sceneCamera.backgroundColor=oldBackground; }
-  Shader.SetGlobalFloat(OceanDarkness,oldOceanDarkness);
+  Shader.SetGlobalFloat(OceanDarknessId,oldOceanDarkness);
   // Blocks calls while disabled, so they cannot change the restored scene.
   target=null; initialized=false;
  }

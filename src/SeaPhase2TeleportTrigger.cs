@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Zona de paso en el mapa de mar. La zona sigue visible con gizmo y colider para marcar el punto de entrada/salida.
+/// Pass-through zone on the sea map. The zone stays visible with a gizmo and collider to mark the entry/exit point.
 /// </summary>
 [RequireComponent(typeof(BoxCollider))]
 public class SeaPhase2TeleportTrigger : MonoBehaviour
@@ -35,7 +35,7 @@ public class SeaPhase2TeleportTrigger : MonoBehaviour
             box.isTrigger = true;
     }
 
-    /// <summary>Indica si el casco del barco (punto con radio <paramref name="hullRadius"/>) toca la caja de la zona.</summary>
+    /// <summary>Whether the boat's hull (a point with radius <paramref name="hullRadius"/>) touches the zone's box.</summary>
     public bool ContainsBoat(Vector3 boatPosition, float hullRadius = 2f)
     {
         if (!isActiveAndEnabled)

@@ -19,8 +19,8 @@ public sealed class SleepingBreathing : MonoBehaviour
         // The sine is remapped to 0..1, so the scale only grows from its base size. The random
         // phase keeps several sleepers from breathing in step.
         float pulse = (Mathf.Sin(Time.time * breathSpeed + phaseOffset) * 0.5f) + 0.5f;
-        float ySquash = 1f + (pulse * scaleAmplitude);
+        float yStretch = 1f + (pulse * scaleAmplitude);
         float zBulge = 1f + (pulse * (scaleAmplitude * 0.4f));
-        transform.localScale = new Vector3(baseScale.x, baseScale.y * ySquash, baseScale.z * zBulge);
+        transform.localScale = new Vector3(baseScale.x, baseScale.y * yStretch, baseScale.z * zBulge);
     }
 }
